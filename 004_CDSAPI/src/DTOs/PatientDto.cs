@@ -1,0 +1,12 @@
+namespace CDS.API.DTOs;
+
+public class PatientDto
+{
+    public string Id { get; set; }
+
+    public string Name { get; set; }
+
+    public int Age { get; set; }
+
+    public string Gender { get; set; }
+}

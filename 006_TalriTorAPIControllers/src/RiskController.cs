@@ -1,0 +1,55 @@
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.EntityFrameworkCore;
+using TalriTor.API.Data;
+using TalriTor.API.DTOs;
+using TalriTor.API.Models;
+
+namespace TalriTor.API.Controllers;
+
+[ApiController]
+[Route("api/[controller]")]
+[Authorize]
+public class RiskController : ControllerBase
+{
+    [HttpPost("{patientId}/assess")]
+    public async Task<IActionResult> Assess(string patientId, [FromBody] QuestionnaireDto questionnaire)
+    {
+        var patient = await AppDbContext.Instance.Patients.FirstOrDefaultAsync(p => p.Id.ToString() == patientId);
+        if (patient == null)
+            return NotFound(new { message = $"Patient {patientId} not found." });
+
+        var risk = new RiskAssessment
+        {
+            DiabetesRisk = questionnaire.HasDiabetes ? 0.8 : 0.2,
+            HeartFailureRisk = questionnaire.HasSmoking ? 0.7 : 0.3,
+            KidneyInjuryRisk = questionnaire.HasKidneyDisease ? 0.6 : 0.2,
+            AggregateScore = (questionnaire.IsSmoker ? 5 : 0) + (questionnaire.HasDiabetes ? 5 : 0) + (questionnaire.HasKidneyDisease ? 5 : 0),
+            RiskLevel = "Low",
+            PatientId = Guid.Parse(patientId)
+        };
+
+        AppDbContext.Instance.RiskAssessments.Add(risk);
+        await AppDbContext.Instance.SaveChangesAsync();
+        return Ok(risk);
+    }
+
+    [HttpGet("/api/riskassessments")]
+    public async Task<IActionResult> GetAllAcrossPatients([FromQuery] string? search)
+    {
+        var risks = await AppDbContext.Instance.RiskAssessments
+            .Include(r => r.Patient)
+            .ToListAsync();
+        var results = risks.Select(r => new
+        {
+            r.Id,
+            r.PatientId,
+            r.DiabetesRisk,
+            r.HeartFailureRisk,
+            r.KidneyInjuryRisk,
+            r.RiskLevel,
+            r.CreatedAt
+        });
+        return Ok(results);
+    }
+}

@@ -1,0 +1,129 @@
+using TalriTor.API.Data;
+using TalriTor.API.Models;
+using TalriTor.API.DTOs;
+using TalriTor.API.Services.Interfaces;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.EntityFrameworkCore;
+
+namespace TalriTor.API.Controllers;
+
+[ApiController]
+public class ObservationsController : ControllerBase
+{
+    private readonly ApplicationDbContext _db;
+    private readonly IMedplumFhirService _medplumFhirService;
+
+    public ObservationsController(ApplicationDbContext db, IMedplumFhirService medplumFhirService)
+    {
+        _db = db;
+        _medplumFhirService = medplumFhirService;
+    }
+
+    [HttpGet("api/observations")]
+    public async Task<IActionResult> GetAll()
+        => Ok(await _db.Observation
+            .AsNoTracking()
+            .Include(x => x.Patient)
+            .Select(o => new ObservationListDto
+            {
+                Id = o.Id,
+                PatientId = o.PatientId,
+                PatientName = o.Patient != null ? $"{o.Patient.GivenName} {o.Patient.FamilyName}" : string.Empty,
+                ObservationCode = o.ObservationCode,
+                ObservationDisplay = o.ObservationDisplay ?? string.Empty,
+                Status = o.Status,
+                InterpretationDisplay = o.InterpretationDisplay,
+                EffectiveDateTime = o.EffectiveDateTime
+            })
+            .ToListAsync());
+
+    [HttpGet("api/observations/{id}")]
+    public async Task<IActionResult> Get(string id)
+    {
+        var observation = await _db.Observation.AsNoTracking().FirstOrDefaultAsync(x => x.Id == id);
+        if (observation == null) return NotFound();
+        return Ok(observation);
+    }
+
+    [HttpPost("api/patients/{patientId}/observations")]
+    public async Task<IActionResult> Create(string patientId, [FromBody] ObservationRequestDto request)
+    {
+        request.PatientId = patientId;
+        var observation = new Observation
+        {
+            Status = request.Status,
+            CategoryCode = request.CategoryCode,
+            CategoryDisplay = request.CategoryDisplay,
+            ObservationCode = request.ObservationCode,
+            ObservationDisplay = request.ObservationDisplay,
+            PatientId = request.PatientId,
+            PerformerPractitionerId = request.PerformerPractitionerId?.ToString(),
+            EffectiveDateTime = request.EffectiveDateTime,
+            Issued = request.Issued,
+            NoteText = request.NoteText,
+            NoteAuthorPractitionerId = request.NoteAuthorPractitionerId?.ToString(),
+            NoteTime = request.NoteTime,
+            InterpretationCode = request.InterpretationCode,
+            InterpretationDisplay = request.InterpretationDisplay,
+            CreatedBy = "System",
+            CreatedDate = DateTime.UtcNow
+        };
+        var notes = new List<string>();
+        _db.Observation.Add(observation);
+        await _db.SaveChangesAsync();
+        return CreatedAtAction(nameof(Get), new { id = observation.Id }, new { observation, notes });
+    }
+
+    [HttpPut("api/patients/{patientId}/observations/{id}")]
+    public async Task<IActionResult> Update(string patientId, string id, [FromBody] ObservationRequestDto request)
+    {
+        request.PatientId = patientId;
+        var observation = await _db.Observation.FirstOrDefaultAsync(x => x.Id == id);
+        if (observation == null) return NotFound();
+        observation.Status = request.Status;
+        observation.CategoryCode = request.CategoryCode;
+        observation.CategoryDisplay = request.CategoryDisplay;
+        observation.ObservationCode = request.ObservationCode;
+        observation.ObservationDisplay = request.ObservationDisplay;
+        observation.PatientId = request.PatientId;
+        observation.PerformerPractitionerId = request.PerformerPractitionerId?.ToString();
+        observation.EffectiveDateTime = request.EffectiveDateTime;
+        observation.Issued = request.Issued;
+        observation.NoteText = request.NoteText;
+        observation.NoteAuthorPractitionerId = request.NoteAuthorPractitionerId?.ToString();
+        observation.NoteTime = request.NoteTime;
+        observation.InterpretationCode = request.InterpretationCode;
+        observation.InterpretationDisplay = request.InterpretationDisplay;
+        observation.UpdatedBy = "System";
+        observation.UpdatedDate = DateTime.UtcNow;
+        var notes = new List<string>();
+        await _db.SaveChangesAsync();
+        return Ok(new { observation, notes });
+    }
+
+    [HttpDelete("api/patients/{patientId}/observations/{id}")]
+    public async Task<IActionResult> Delete(string patientId, string id)
+    {
+        var observation = await _db.Observation.FirstOrDefaultAsync(x => x.Id == id);
+        if (observation == null) return NotFound();
+        _db.Observation.Remove(observation);
+        await _db.SaveChangesAsync();
+        return NoContent();
+    }
+
+    [HttpPost("sync-from-medplum")]
+    public async Task<IActionResult> SyncFromMedplum()
+    {
+        var observations = await _medplumFhirService.PullAllObservationsFromMedplumAsync();
+        foreach (var observation in observations)
+        {
+            var exists = await _db.Observation.AnyAsync(x => x.MedplumId == observation.MedplumId);
+            if (!exists)
+            {
+                _db.Observation.Add(observation);
+            }
+        }
+        await _db.SaveChangesAsync();
+        return Ok(new { imported = observations.Count });
+    }
+}

@@ -1,0 +1,65 @@
+using System.Net.Http.Headers;
+using System.Text.Json.Nodes;
+using SmartFhirApp.Api.Models;
+
+namespace SmartFhirApp.Api.Services;
+
+public class FhirService : IFhirService
+{
+    private readonly IHttpClientFactory _httpClientFactory;
+    private readonly ILogger<FhirService> _logger;
+
+    public FhirService(IHttpClientFactory httpClientFactory, ILogger<FhirService> logger)
+    {
+        _httpClientFactory = httpClientFactory;
+        _logger = logger;
+    }
+
+    public async Task<JsonNode> FetchPatientEverythingAsync(SmartSession session)
+    {
+        var client = CreateAuthenticatedClient(session);
+        // One $everything request returns all the patient's resources as a single Bundle.
+        var url = $"{session.FhirBaseUrl.TrimEnd('/')}/Patient/{session.PatientId}/$everything";
+
+        var response = await client.GetAsync(url);
+        if (!response.IsSuccessStatusCode)
+        {
+            _logger.LogWarning("$everything failed ({Status}) for patient {PatientId}; caller should fall back to per-type search.", response.StatusCode, session.PatientId);
+            // Returns an empty Bundle instead of throwing, so the mappers simply yield no entries.
+            return new JsonObject { ["resourceType"] = "Bundle", ["entry"] = new JsonArray() };
+        }
+
+        var body = await response.Content.ReadAsStringAsync();
+        // Parse throws on malformed JSON. It returns null only for a literal null body.
+        return JsonNode.Parse(body) ?? new JsonObject();
+    }
+
+    public async Task<JsonNode> FetchResourceTypeAsync(SmartSession session, string resourceType, string patientId)
+    {
+        var client = CreateAuthenticatedClient(session);
+        // Asks for up to 100 per page. Only this page is read, and next links in the bundle are
+        // not followed.
+        var url = $"{session.FhirBaseUrl.TrimEnd('/')}/{resourceType}?patient={patientId}&_count=100";
+
+        var response = await client.GetAsync(url);
+        if (!response.IsSuccessStatusCode)
+        {
+            _logger.LogWarning("Search for {ResourceType} failed with {Status}", resourceType, response.StatusCode);
+            return new JsonObject { ["resourceType"] = "Bundle", ["entry"] = new JsonArray() };
+        }
+
+        var body = await response.Content.ReadAsStringAsync();
+        return JsonNode.Parse(body) ?? new JsonObject();
+    }
+
+    private HttpClient CreateAuthenticatedClient(SmartSession session)
+    {
+        // Each call gets its own client, so the bearer token set on its headers belongs to this
+        // session only.
+        var client = _httpClientFactory.CreateClient();
+        client.DefaultRequestHeaders.Authorization =
+            new AuthenticationHeaderValue("Bearer", session.AccessToken);
+        client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/fhir+json"));
+        return client;
+    }
+}
