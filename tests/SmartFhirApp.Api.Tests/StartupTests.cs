@@ -1,0 +1,19 @@
+using Microsoft.AspNetCore.Mvc.Testing;
+
+namespace SmartFhirApp.Api.Tests;
+
+public class StartupTests : IClassFixture<WebApplicationFactory<Program>>
+{
+    private readonly WebApplicationFactory<Program> _factory;
+
+    public StartupTests(WebApplicationFactory<Program> factory) => _factory = factory;
+
+    [Fact]
+    public async Task Starts_and_serves_its_swagger_document()
+    {
+        var response = await _factory.CreateClient().GetAsync("/swagger/v1/swagger.json");
+
+        response.EnsureSuccessStatusCode();
+        Assert.Contains("\"openapi\"", await response.Content.ReadAsStringAsync());
+    }
+}
