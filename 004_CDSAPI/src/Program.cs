@@ -21,6 +21,8 @@ builder.Services.AddHttpClient<FhirService>((serviceProvider, client) =>
         new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", settings.AccessToken);
 });
 
+builder.Services.AddScoped<CDSService>();
+
 builder.Services.AddCors(options =>
 {
     options.AddPolicy("AllowReactApp", policy =>

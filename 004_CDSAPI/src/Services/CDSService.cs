@@ -5,137 +5,44 @@ namespace CDS.API.Services;
 
 public class CDSService
 {
+    private readonly FhirService _fhirService;
+
+    public CDSService(FhirService fhirService)
+    {
+        _fhirService = fhirService;
+    }
+
     public async Task<DashboardResponse> GetDashboard(
         string patientId)
     {
-        var fhirService = new FhirService();
         var ruleEngine = new RuleEngineService();
         var recommendationService = new RecommendationService();
         var careplanService = new CarePlanService();
         var serviceRequestService = new ServiceRequestService();
         var riskService = new RiskAssessmentService();
-        // Local patient
-        var patient = new PatientDto
-        {
-            Id = "101",
-            Name = "John Doe",
-            Age = 65,
-            Gender = "Male"
-        };
+        // Patient
+        var patient =
+            await _fhirService.GetPatientAsync(patientId);
 
         // Conditions
-        var conditions = new List<ConditionModel>
-        {
-            new ConditionModel
-            {
-                Id = "hypertension",
-                ConditionName = "Hypertension",
-                ClinicalStatus = "Active",
-                VerificationStatus = "Confirmed",
-                RecordedDate = DateTime.Now
-            }
-        };
+        var conditions =
+            await _fhirService.GetConditionsAsync(patientId);
 
         // Allergies
-        var allergies = new List<AllergyModel>
-        {
-            new AllergyModel
-            {
-                Id = "penicillin",
-
-                AllergyName = "Penicillin",
-
-                Criticality = "High",
-
-                ClinicalStatus = "Active"
-            }
-        };
+        var allergies =
+            await _fhirService.GetAllergiesAsync(patientId);
 
         // Medications
-        var medications = new List<MedicationModel>
-{
-    new MedicationModel
-    {
-        Id = "1",
-
-        MedicationName =
-            "Ibuprofen",
-
-        Status =
-            "Active",
-
-        Dosage =
-            "400mg"
-    },
-
-    new MedicationModel
-    {
-        Id = "2",
-
-        MedicationName =
-            "Alcohol Consumption",
-
-        Status =
-            "Active",
-
-        Dosage =
-            "Regular"
-    }
-};
+        var medications =
+            await _fhirService.GetMedicationsAsync(patientId);
 
         // Observations
-        var observations = new List<ObservationModel>
-{
-    new ObservationModel
-    {
-        Id = "BP-1",
-
-        ObservationName =
-            "Blood Pressure",
-
-        Value =
-            "165/100",
-
-        Unit =
-            "mmHg",
-
-        EffectiveDate =
-            DateTime.UtcNow
-    },
-
-    new ObservationModel
-    {
-        Id = "HBA1C-1",
-
-        ObservationName =
-            "HbA1c",
-
-        Value = "7.2",
-        Unit = "%",
-
-        EffectiveDate =
-            DateTime.UtcNow
-    }
-};
+        var observations =
+            await _fhirService.GetObservationsAsync(patientId);
 
         // Encounter
         var encounter =
-    new EncounterModel
-    {
-        Id = "ENC1",
-
-        EncounterType =
-            "Outpatient Visit",
-
-        Status =
-            "Finished",
-
-        Location =
-            "Care Clinic",
-
-        EncounterDate =
-            DateTime.UtcNow
-    };
+            await _fhirService.GetEncounterAsync(patientId);
 
         // Rule engine
         var alerts =

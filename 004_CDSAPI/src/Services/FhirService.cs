@@ -1,3 +1,5 @@
+using System.Net.Http.Json;
+using System.Text.Json;
 using CDS.API.DTOs;
 using CDS.API.Models;
 
@@ -5,145 +7,210 @@ namespace CDS.API.Services;
 
 public class FhirService
 {
+    private readonly HttpClient _httpClient;
+
+    public FhirService(HttpClient httpClient)
+    {
+        _httpClient = httpClient;
+    }
+
     public async Task<PatientDto>
         GetPatientAsync(string patientId)
     {
+        var patient =
+            await _httpClient.GetFromJsonAsync<JsonElement>(
+                $"Patient/{patientId}");
+
+        var birthDate =
+            Date(Text(patient, "birthDate"));
+
+        var age =
+            DateTime.Today.Year - birthDate.Year;
+
+        if (birthDate > DateTime.Today.AddYears(-age))
+        {
+            age--;
+        }
+
         return new PatientDto
         {
-            Id = "101",
-            Name = "John Doe",
-            Age = 65,
-            Gender = "Male"
+            Id = Text(patient, "id"),
+
+            Name = $"{Text(patient, "name", "given")} {Text(patient, "name", "family")}".Trim(),
+
+            Age = age,
+
+            Gender = Text(patient, "gender")
         };
     }
 
     public async Task<List<ConditionModel>>
         GetConditionsAsync(string patientId)
     {
-        return new List<ConditionModel>
-        {
-            new ConditionModel
+        return (await SearchAsync("Condition", patientId))
+            .Select(x => new ConditionModel
             {
-                Id = "hypertension",
+                Id = Text(x, "id"),
 
-                ConditionName = "Hypertension",
+                ConditionName = Concept(x, "code"),
 
-                ClinicalStatus = "Active",
+                ClinicalStatus = Concept(x, "clinicalStatus"),
 
-                VerificationStatus = "Confirmed",
+                VerificationStatus = Concept(x, "verificationStatus"),
 
-                RecordedDate = DateTime.Now
-            }
+                RecordedDate = Date(Text(x, "recordedDate"))
+            })
+            .ToList();
+    }
+
+    public async Task<List<AllergyModel>>
+        GetAllergiesAsync(string patientId)
+    {
+        return (await SearchAsync("AllergyIntolerance", patientId))
+            .Select(x => new AllergyModel
+            {
+                Id = Text(x, "id"),
+
+                AllergyName = Concept(x, "code"),
+
+                Criticality = Text(x, "criticality"),
+
+                ClinicalStatus = Concept(x, "clinicalStatus")
+            })
+            .ToList();
+    }
+
+    public async Task<List<MedicationModel>>
+        GetMedicationsAsync(string patientId)
+    {
+        return (await SearchAsync("MedicationRequest", patientId))
+            .Select(x => new MedicationModel
+            {
+                Id = Text(x, "id"),
+
+                MedicationName = Concept(x, "medicationCodeableConcept"),
+
+                Status = Text(x, "status"),
+
+                Dosage = Text(x, "dosageInstruction", "text")
+            })
+            .ToList();
+    }
+
+    public async Task<List<ObservationModel>>
+        GetObservationsAsync(string patientId)
+    {
+        return (await SearchAsync("Observation", patientId))
+            .Select(x => new ObservationModel
+            {
+                Id = Text(x, "id"),
+
+                ObservationName = Concept(x, "code"),
+
+                // Blood pressure comes as components: "systolic/diastolic"
+                Value = x.TryGetProperty("component", out var components)
+                    ? string.Join("/", components.EnumerateArray().Select(c => Text(c, "valueQuantity", "value")))
+                    : Text(x, "valueQuantity", "value"),
+
+                Unit = x.TryGetProperty("component", out components)
+                    ? Text(components, "valueQuantity", "unit")
+                    : Text(x, "valueQuantity", "unit"),
+
+                EffectiveDate = Date(Text(x, "effectiveDateTime"))
+            })
+            .ToList();
+    }
+
+    public async Task<EncounterModel?>
+        GetEncounterAsync(string patientId)
+    {
+        return (await SearchAsync("Encounter", patientId))
+            .Select(x => new EncounterModel
+            {
+                Id = Text(x, "id"),
+
+                EncounterType = Concept(x, "type"),
+
+                Status = Text(x, "status"),
+
+                Location = Text(x, "location", "location", "display"),
+
+                EncounterDate = Date(Text(x, "period", "start"))
+            })
+            .FirstOrDefault();
+    }
+
+    public async Task<List<string>>
+        GetServiceRequestsAsync(string patientId)
+    {
+        return (await SearchAsync("ServiceRequest", patientId))
+            .Select(x => Concept(x, "code"))
+            .ToList();
+    }
+
+    public async Task<int>
+        GetPatientCountAsync()
+    {
+        var bundle =
+            await _httpClient.GetFromJsonAsync<JsonElement>(
+                "Patient?_summary=count");
+
+        return bundle.GetProperty("total").GetInt32();
+    }
+
+    // The resources of a search bundle
+    private async Task<List<JsonElement>>
+        SearchAsync(string resourceType, string patientId)
+    {
+        var bundle =
+            await _httpClient.GetFromJsonAsync<JsonElement>(
+                $"{resourceType}?patient={Uri.EscapeDataString(patientId)}");
+
+        return bundle.TryGetProperty("entry", out var entries)
+            ? entries.EnumerateArray().Select(e => e.GetProperty("resource")).ToList()
+            : new List<JsonElement>();
+    }
+
+    // Text of a CodeableConcept: its text, else the first coding's display or code
+    private static string Concept(JsonElement resource, string name)
+    {
+        var text = Text(resource, name, "text");
+
+        if (text == string.Empty)
+            text = Text(resource, name, "coding", "display");
+
+        if (text == string.Empty)
+            text = Text(resource, name, "coding", "code");
+
+        return text;
+    }
+
+    // Follows the property path, taking the first item of each list on the way
+    private static string Text(JsonElement element, params string[] path)
+    {
+        foreach (var name in path)
+        {
+            if (element.ValueKind == JsonValueKind.Array && element.GetArrayLength() > 0)
+                element = element[0];
+
+            if (element.ValueKind != JsonValueKind.Object ||
+                !element.TryGetProperty(name, out element))
+                return string.Empty;
+        }
+
+        if (element.ValueKind == JsonValueKind.Array && element.GetArrayLength() > 0)
+            element = element[0];
+
+        return element.ValueKind switch
+        {
+            JsonValueKind.String => element.GetString()!,
+            JsonValueKind.Number => element.GetRawText(),
+            _ => string.Empty
         };
     }
 
-    public List<AllergyModel>
-        GetAllergies(string patientId)
+    private static DateTime Date(string value)
     {
-        return new List<AllergyModel>
-        {
-            new AllergyModel
-            {
-                Id = "penicillin",
-
-                AllergyName = "Penicillin",
-
-                Criticality = "High",
-
-                ClinicalStatus = "Active"
-            }
-        };
-    }
-
-    public List<MedicationModel>
-        GetMedications(string patientId)
-    {
-        return new List<MedicationModel>
-        {
-            new MedicationModel
-            {
-                Id = "1",
-
-                MedicationName = "Ibuprofen",
-
-                Status = "Active",
-
-                Dosage = "400mg"
-            },
-
-            new MedicationModel
-            {
-                Id = "2",
-
-                MedicationName = "Alcohol Consumption",
-
-                Status = "Active",
-
-                Dosage = "Regular"
-            }
-        };
-    }
-    public List<ObservationModel>
-    GetObservations(
-        string patientId)
-    {
-        return new List<ObservationModel>
-        {
-            new ObservationModel
-            {
-                Id = "BP-1",
-
-                ObservationName =
-                    "Blood Pressure",
-
-                Value =
-                    "165/100",
-
-                Unit =
-                    "mmHg",
-
-                EffectiveDate =
-                    DateTime.UtcNow
-            },
-
-            new ObservationModel
-            {
-                Id = "HBA1C-1",
-
-                ObservationName =
-                    "HbA1c",
-
-                Value =
-                    "7.2",
-
-                Unit =
-                    "%",
-
-                EffectiveDate =
-                    DateTime.UtcNow
-            }
-        };
-    }
-
-    public EncounterModel
-GetEncounter(
-    string patientId)
-    {
-        return new EncounterModel
-        {
-            Id = "ENC1",
-
-            EncounterType =
-                "Outpatient Visit",
-
-            Status =
-                "Finished",
-
-            Location =
-                "Care Clinic",
-
-            EncounterDate =
-                DateTime.UtcNow
-        };
+        return DateTime.TryParse(value, out var date) ? date : default;
     }
 }

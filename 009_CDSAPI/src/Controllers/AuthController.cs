@@ -1,5 +1,7 @@
 using CDS.API.DTOs;
+using CDS.API.Models;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.Extensions.Options;
 using System.Net.Http.Headers;
 
 namespace CDS.API.Controllers
@@ -9,10 +11,12 @@ namespace CDS.API.Controllers
     public class AuthController : ControllerBase
     {
         private readonly IHttpClientFactory _factory;
+        private readonly MedplumSettings _settings;
 
-        public AuthController(IHttpClientFactory factory)
+        public AuthController(IHttpClientFactory factory, IOptions<MedplumSettings> settings)
         {
             _factory = factory;
+            _settings = settings.Value;
         }
 
         [HttpPost("token")]
@@ -24,12 +28,12 @@ namespace CDS.API.Controllers
             {
                 new KeyValuePair<string, string>("grant_type", "authorization_code"),
                 new KeyValuePair<string, string>("code", request.Code),
-                new KeyValuePair<string, string>("client_id", "YOUR_CLIENT_ID"),
-                new KeyValuePair<string, string>("client_secret",  "YOUR_CLIENT_SECRET"),
-                new KeyValuePair<string, string>("redirect_uri", "http://127.0.0.1:5500/Frontend/callback.html")
+                new KeyValuePair<string, string>("client_id", _settings.ClientId),
+                new KeyValuePair<string, string>("client_secret",  _settings.ClientSecret),
+                new KeyValuePair<string, string>("redirect_uri", _settings.RedirectUri)
             });
 
-            var response = await client.PostAsync("http://localhost:8103/oauth2/token", content);
+            var response = await client.PostAsync(_settings.TokenUrl, content);
             var result = await response.Content.ReadAsStringAsync();
 
             return Content(result, "application/json");
