@@ -37,9 +37,11 @@ public class FhirService : IFhirService
     public async Task<JsonNode> FetchResourceTypeAsync(SmartSession session, string resourceType, string patientId)
     {
         var client = CreateAuthenticatedClient(session);
-        // Asks for up to 100 per page. Only this page is read, and next links in the bundle are
-        // not followed.
-        var url = $"{session.FhirBaseUrl.TrimEnd('/')}/{resourceType}?patient={patientId}&_count=100";
+        // A Patient is read by its id. Other types ask for up to 100 per page. Only this page is
+        // read, and next links in the bundle are not followed.
+        var url = resourceType == "Patient"
+            ? $"{session.FhirBaseUrl.TrimEnd('/')}/Patient/{patientId}"
+            : $"{session.FhirBaseUrl.TrimEnd('/')}/{resourceType}?patient={patientId}&_count=100";
 
         var response = await client.GetAsync(url);
         if (!response.IsSuccessStatusCode)
@@ -49,7 +51,11 @@ public class FhirService : IFhirService
         }
 
         var body = await response.Content.ReadAsStringAsync();
-        return JsonNode.Parse(body) ?? new JsonObject();
+        var result = JsonNode.Parse(body) ?? new JsonObject();
+        // The read answers the Patient itself; it is handed on as the one entry of a Bundle.
+        return resourceType == "Patient"
+            ? new JsonObject { ["resourceType"] = "Bundle", ["entry"] = new JsonArray(new JsonObject { ["resource"] = result }) }
+            : result;
     }
 
     private HttpClient CreateAuthenticatedClient(SmartSession session)
