@@ -1,17 +1,12 @@
-using Microsoft.AspNetCore.Mvc.Testing;
-
 namespace TalriTor.API.Tests;
 
-public class StartupTests : IClassFixture<WebApplicationFactory<Program>>
+[Collection("api")]
+public class StartupTests(Api api)
 {
-    private readonly WebApplicationFactory<Program> _factory;
-
-    public StartupTests(WebApplicationFactory<Program> factory) => _factory = factory;
-
     [Fact]
     public async Task Starts_and_serves_its_swagger_document()
     {
-        var response = await _factory.CreateClient().GetAsync("/swagger/v1/swagger.json");
+        var response = await api.CreateClient().GetAsync("/swagger/v1/swagger.json");
 
         response.EnsureSuccessStatusCode();
         Assert.Contains("TalriTor API", await response.Content.ReadAsStringAsync());

@@ -2,16 +2,10 @@ using System.ComponentModel.DataAnnotations;
 
 namespace TalriTor.API.DTOs;
 
-public class CreateCarePlanRequestDto
+public partial class CreateCarePlanRequestDto
 {
     [Required, MaxLength(64)]
-    public string PatientId { get; set; } = null!;
-
-    [Required, MaxLength(64)]
     public string ConditionId { get; set; } = null!;
-
-    [Required, MaxLength(64)]
-    public string Intent { get; set; } = null!;
 
     [Required, MaxLength(1000)]
     public string Description { get; set; } = null!;

@@ -1,6 +1,6 @@
 namespace TalriTor.API.DTOs;
 
-public class LaunchRequestDto
+public partial class LaunchRequestDto
 {
     public string ServerUrl { get; set; } = null!;
     public string AccessToken { get; set; } = null!;

@@ -3,7 +3,7 @@ using Microsoft.EntityFrameworkCore;
 
 namespace TalriTor.API.Data;
 
-public class ApplicationDbContext : DbContext
+public partial class ApplicationDbContext
 {
     public DbSet<Patient> Patients => Set<Patient>();
     public DbSet<Condition> Conditions => Set<Condition>();
@@ -18,23 +18,11 @@ public class ApplicationDbContext : DbContext
     public DbSet<CdsRule> CdsRules => Set<CdsRule>();
     public DbSet<User> Users => Set<User>();
 
-    protected override void OnModelCreating(ModelBuilder modelBuilder)
+    partial void OnModelCreatingPartial(ModelBuilder modelBuilder)
     {
         modelBuilder.Entity<User>()
             .HasIndex(u => u.Username)
             .IsUnique();
-    }
-
-    public override int SaveChanges(bool acceptAllChangesOnSuccess)
-    {
-        ApplyAuditFields();
-        return base.SaveChanges(acceptAllChangesOnSuccess);
-    }
-
-    public override Task<int> SaveChangesAsync(bool acceptAllChangesOnSuccess, CancellationToken cancellationToken = default)
-    {
-        ApplyAuditFields();
-        return base.SaveChangesAsync(acceptAllChangesOnSuccess, cancellationToken);
     }
 
     private void ApplyAuditFields()
@@ -48,11 +36,11 @@ public class ApplicationDbContext : DbContext
             if (entry.State == EntityState.Added)
             {
                 patient.CreatedDate = DateTime.UtcNow;
-                patient.ModifiedDate = DateTime.UtcNow;
+                patient.UpdatedDate = DateTime.UtcNow;
             }
             else
             {
-                patient.ModifiedDate = DateTime.UtcNow;
+                patient.UpdatedDate = DateTime.UtcNow;
             }
         }
     }

@@ -6,6 +6,8 @@ public static class SeedData
 {
     public static void Initialize(ApplicationDbContext context)
     {
+        context.Database.EnsureCreated();
+
         if (context.CdsRules.Any()) return;
 
         context.CdsRules.AddRange(

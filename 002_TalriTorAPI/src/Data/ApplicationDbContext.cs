@@ -3,8 +3,12 @@ using TalriTor.API.Models;
 
 namespace TalriTor.API.Data
 {
-    public class ApplicationDbContext : DbContext
+    public partial class ApplicationDbContext : DbContext
     {
+        public ApplicationDbContext(DbContextOptions<ApplicationDbContext> options) : base(options)
+        {
+        }
+
         public DbSet<Patient> Patient => Set<Patient>();
         public DbSet<Condition> Condition => Set<Condition>();
         public DbSet<Observation> Observation => Set<Observation>();
@@ -25,83 +29,20 @@ namespace TalriTor.API.Data
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
             modelBuilder.ApplyConfigurationsFromAssembly(typeof(ApplicationDbContext).Assembly);
+            OnModelCreatingPartial(modelBuilder);
         }
+
+        partial void OnModelCreatingPartial(ModelBuilder modelBuilder);
 
         public override int SaveChanges(bool acceptAllChangesOnSuccess)
         {
-            // 🔍 Print detailed debug info for JSON fields
+            // 🔍 Print each entity being saved
             foreach (var entry in ChangeTracker.Entries())
             {
                 Console.WriteLine($"➡️ Entity: {entry.Entity.GetType().Name}");
-
-                switch (entry.Entity)
-                {
-                    case Patient p:
-                        Console.WriteLine("   ↳ PatientJson: " + p.PatientJson);
-                        break;
-
-                    case AllergyIntolerance a:
-                        Console.WriteLine("   ↳ AllergyJson: " + a.AllergyJson);
-                        break;
-
-                    case Condition c:
-                        Console.WriteLine("   ↳ ConditionJson: " + c.ConditionJson);
-                        break;
-
-                    case Encounter e:
-                        Console.WriteLine("   ↳ EncounterJson: " + e.EncounterJson);
-                        break;
-
-                    case CarePlan cp:
-                        Console.WriteLine("   ↳ CarePlanJson: " + cp.CarePlanJson);
-                        break;
-
-                    case CdsAlert al:
-                        Console.WriteLine("   ↳ AlertJson: " + al.AlertJson);
-                        break;
-
-                    case CdsRule r:
-                        Console.WriteLine("   ↳ RuleJson: " + r.RuleJson);
-                        break;
-
-                    case MedicationRequest m:
-                        Console.WriteLine("   ↳ MedicationRequestJson: " + m.MedicationRequestJson);
-                        break;
-
-                    case Observation o:
-                        Console.WriteLine("   ↳ ObservationJson: " + o.ObservationJson);
-                        break;
-
-                    case Practitioner pr:
-                        Console.WriteLine("   ↳ PractitionerJson: " + pr.PractitionerJson);
-                        break;
-
-                    case PractitionerRole pro:
-                        Console.WriteLine("   ↳ PractitionerRoleJson: " + pro.PractitionerRoleJson);
-                        break;
-
-                    case RiskAssessment ra:
-                        Console.WriteLine("   ↳ RiskAssessmentJson: " + ra.RiskAssessmentJson);
-                        break;
-
-                    case ServiceRequest sr:
-                        Console.WriteLine("   ↳ ServiceRequestJson: " + sr.ServiceRequestJson);
-                        break;
-
-                    case Location l:
-                        Console.WriteLine("   ↳ LocationJson: " + l.LocationJson);
-                        break;
-
-                    case Organization org:
-                        Console.WriteLine("   ↳ OrganizationJson: " + org.OrganizationJson);
-                        break;
-
-                    default:
-                        Console.WriteLine("   (No known Json property found)");
-                        break;
-                }
             }
 
+            ApplyAuditFields();
             return base.SaveChanges(acceptAllChangesOnSuccess);
         }
 
@@ -113,75 +54,9 @@ namespace TalriTor.API.Data
             foreach (var entry in ChangeTracker.Entries())
             {
                 Console.WriteLine($"➡️ Entity: {entry.Entity.GetType().Name}");
-
-                switch (entry.Entity)
-                {
-                    case Patient p:
-                        Console.WriteLine("   ↳ PatientJson: " + p.PatientJson);
-                        break;
-
-                    case AllergyIntolerance a:
-                        Console.WriteLine("   ↳ AllergyJson: " + a.AllergyJson);
-                        break;
-
-                    case Condition c:
-                        Console.WriteLine("   ↳ ConditionJson: " + c.ConditionJson);
-                        break;
-
-                    case Encounter e:
-                        Console.WriteLine("   ↳ EncounterJson: " + e.EncounterJson);
-                        break;
-
-                    case CarePlan cp:
-                        Console.WriteLine("   ↳ CarePlanJson: " + cp.CarePlanJson);
-                        break;
-
-                    case CdsAlert al:
-                        Console.WriteLine("   ↳ AlertJson: " + al.AlertJson);
-                        break;
-
-                    case CdsRule r:
-                        Console.WriteLine("   ↳ RuleJson: " + r.RuleJson);
-                        break;
-
-                    case MedicationRequest m:
-                        Console.WriteLine("   ↳ MedicationRequestJson: " + m.MedicationRequestJson);
-                        break;
-
-                    case Observation o:
-                        Console.WriteLine("   ↳ ObservationJson: " + o.ObservationJson);
-                        break;
-
-                    case Practitioner pr:
-                        Console.WriteLine("   ↳ PractitionerJson: " + pr.PractitionerJson);
-                        break;
-
-                    case PractitionerRole pro:
-                        Console.WriteLine("   ↳ PractitionerRoleJson: " + pro.PractitionerRoleJson);
-                        break;
-
-                    case RiskAssessment ra:
-                        Console.WriteLine("   ↳ RiskAssessmentJson: " + ra.RiskAssessmentJson);
-                        break;
-
-                    case ServiceRequest sr:
-                        Console.WriteLine("   ↳ ServiceRequestJson: " + sr.ServiceRequestJson);
-                        break;
-
-                    case Location l:
-                        Console.WriteLine("   ↳ LocationJson: " + l.LocationJson);
-                        break;
-
-                    case Organization org:
-                        Console.WriteLine("   ↳ OrganizationJson: " + org.OrganizationJson);
-                        break;
-
-                    default:
-                        Console.WriteLine("   (No known Json property found)");
-                        break;
-                }
             }
 
+            ApplyAuditFields();
             return await base.SaveChangesAsync(acceptAllChangesOnSuccess, cancellationToken);
         }
     }

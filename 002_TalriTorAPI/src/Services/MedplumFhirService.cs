@@ -33,6 +33,26 @@ namespace TalriTor.API.Services
         #region Helper Methods
 
         /// <summary>
+        /// The readable name of a CodeableConcept: its text, else the first coding's display, else
+        /// that coding's code.
+        /// </summary>
+        private static string? GetCodeDisplay(JsonElement codeableConcept)
+        {
+            if (codeableConcept.ValueKind != JsonValueKind.Object) return null;
+            if (codeableConcept.TryGetProperty("text", out var text) && text.ValueKind == JsonValueKind.String)
+                return text.GetString();
+            if (codeableConcept.TryGetProperty("coding", out var coding) && coding.ValueKind == JsonValueKind.Array && coding.GetArrayLength() > 0)
+            {
+                var first = coding[0];
+                if (first.TryGetProperty("display", out var display) && display.ValueKind == JsonValueKind.String)
+                    return display.GetString();
+                if (first.TryGetProperty("code", out var code) && code.ValueKind == JsonValueKind.String)
+                    return code.GetString();
+            }
+            return null;
+        }
+
+        /// <summary>
         /// Generic helper to perform FHIR POST with OAuth refresh on 401
         /// </summary>
         private async Task<string?> CreateResourceInMedplumInternalAsync(string resourceName, object fhirResource)
@@ -403,7 +423,7 @@ namespace TalriTor.API.Services
 
                     patientSummaries.Add(new PatientSummaryDto
                     {
-                        MedplumId = medplumId,
+                        Id = medplumId,
                         FullName = fullName,
                         Gender = gender,
                         BirthDate = dob
@@ -573,10 +593,10 @@ namespace TalriTor.API.Services
 
                 return new PatientChartDto
                 {
-                    MedplumId = patientId,
+                    PatientId = patientId,
                     FullName = fullName,
                     Gender = gender,
-                    BirthDate = birthDate,
+                    BirthDate = DateTime.TryParse(birthDate, out var parsedBirthDate) ? parsedBirthDate : default,
                     Conditions = conditions,
                     Observations = observations,
                     Allergies = allergies,
@@ -717,21 +737,21 @@ namespace TalriTor.API.Services
                         given = new[] { practitioner.GivenName }
                     }
                 },
-                identifier = !string.IsNullOrEmpty(practitioner.NpiNumber) ? new[]
+                identifier = !string.IsNullOrEmpty(practitioner.IdentifierValue) ? new[]
                 {
-                    new { system = "http://hl7.org/fhir/sid/us-npi", value = practitioner.NpiNumber }
+                    new { system = "http://hl7.org/fhir/sid/us-npi", value = practitioner.IdentifierValue }
                 } : null,
                 address = !string.IsNullOrEmpty(practitioner.City) || !string.IsNullOrEmpty(practitioner.State) ? new[]
                 {
                     new { city = practitioner.City, state = practitioner.State }
                 } : null,
-                qualification = !string.IsNullOrEmpty(practitioner.Specialty) ? new[]
+                qualification = !string.IsNullOrEmpty(practitioner.QualificationDisplay) ? new[]
                 {
                     new
                     {
                         code = new
                         {
-                            text = practitioner.Specialty
+                            text = practitioner.QualificationDisplay
                         }
                     }
                 } : null
@@ -756,21 +776,21 @@ namespace TalriTor.API.Services
                         given = new[] { practitioner.GivenName }
                     }
                 },
-                identifier = !string.IsNullOrEmpty(practitioner.NpiNumber) ? new[]
+                identifier = !string.IsNullOrEmpty(practitioner.IdentifierValue) ? new[]
                 {
-                    new { system = "http://hl7.org/fhir/sid/us-npi", value = practitioner.NpiNumber }
+                    new { system = "http://hl7.org/fhir/sid/us-npi", value = practitioner.IdentifierValue }
                 } : null,
                 address = !string.IsNullOrEmpty(practitioner.City) || !string.IsNullOrEmpty(practitioner.State) ? new[]
                 {
                     new { city = practitioner.City, state = practitioner.State }
                 } : null,
-                qualification = !string.IsNullOrEmpty(practitioner.Specialty) ? new[]
+                qualification = !string.IsNullOrEmpty(practitioner.QualificationDisplay) ? new[]
                 {
                     new
                     {
                         code = new
                         {
-                            text = practitioner.Specialty
+                            text = practitioner.QualificationDisplay
                         }
                     }
                 } : null
@@ -846,10 +866,10 @@ namespace TalriTor.API.Services
                         MedplumId = medplumId,
                         FamilyName = family,
                         GivenName = given,
-                        NpiNumber = npiNumber,
+                        IdentifierValue = npiNumber,
                         City = city,
                         State = state,
-                        Specialty = specialty,
+                        QualificationDisplay = specialty,
                         IsActive = true
                     });
                 }
@@ -1108,10 +1128,10 @@ namespace TalriTor.API.Services
                     },
                     text = observation.Display
                 },
-                effectiveDateTime = observation.EffectiveDate.ToString("yyyy-MM-ddTHH:mm:ssZ"),
-                valueQuantity = observation.ValueQuantity.HasValue ? new
+                effectiveDateTime = observation.EffectiveDate?.ToString("yyyy-MM-ddTHH:mm:ssZ"),
+                valueQuantity = observation.Value.HasValue ? new
                 {
-                    value = observation.ValueQuantity.Value,
+                    value = observation.Value.Value,
                     unit = observation.ValueUnit,
                     system = "http://unitsofmeasure.org",
                     code = observation.ValueUnit
@@ -1159,10 +1179,10 @@ namespace TalriTor.API.Services
                     },
                     text = observation.Display
                 },
-                effectiveDateTime = observation.EffectiveDate.ToString("yyyy-MM-ddTHH:mm:ssZ"),
-                valueQuantity = observation.ValueQuantity.HasValue ? new
+                effectiveDateTime = observation.EffectiveDate?.ToString("yyyy-MM-ddTHH:mm:ssZ"),
+                valueQuantity = observation.Value.HasValue ? new
                 {
-                    value = observation.ValueQuantity.Value,
+                    value = observation.Value.Value,
                     unit = observation.ValueUnit,
                     system = "http://unitsofmeasure.org",
                     code = observation.ValueUnit
@@ -1238,9 +1258,9 @@ namespace TalriTor.API.Services
                     {
                         MedplumId = medplumId,
                         Name = name ?? "Unknown",
-                        NpiNumber = npiNumber,
-                        Phone = phone,
-                        AddressLine = line,
+                        Identifier = npiNumber,
+                        Value = phone,
+                        Line = line,
                         City = city,
                         State = state,
                         PostalCode = postalCode,
@@ -1262,19 +1282,19 @@ namespace TalriTor.API.Services
             {
                 resourceType = "Organization",
                 name = organization.Name,
-                identifier = !string.IsNullOrEmpty(organization.NpiNumber) ? new[]
+                identifier = !string.IsNullOrEmpty(organization.Identifier) ? new[]
                 {
-                    new { system = Organization.NpiSystem, value = organization.NpiNumber }
+                    new { system = Organization.NpiSystem, value = organization.Identifier }
                 } : null,
-                telecom = !string.IsNullOrEmpty(organization.Phone) ? new[]
+                telecom = !string.IsNullOrEmpty(organization.Value) ? new[]
                 {
-                    new { system = "phone", value = organization.Phone }
+                    new { system = "phone", value = organization.Value }
                 } : null,
                 address = new[]
                 {
                     new
                     {
-                        line = !string.IsNullOrEmpty(organization.AddressLine) ? new[] { organization.AddressLine } : null,
+                        line = !string.IsNullOrEmpty(organization.Line) ? new[] { organization.Line } : null,
                         city = organization.City,
                         state = organization.State,
                         postalCode = organization.PostalCode
@@ -1294,19 +1314,19 @@ namespace TalriTor.API.Services
                 resourceType = "Organization",
                 id = organization.MedplumId,
                 name = organization.Name,
-                identifier = !string.IsNullOrEmpty(organization.NpiNumber) ? new[]
+                identifier = !string.IsNullOrEmpty(organization.Identifier) ? new[]
                 {
-                    new { system = Organization.NpiSystem, value = organization.NpiNumber }
+                    new { system = Organization.NpiSystem, value = organization.Identifier }
                 } : null,
-                telecom = !string.IsNullOrEmpty(organization.Phone) ? new[]
+                telecom = !string.IsNullOrEmpty(organization.Value) ? new[]
                 {
-                    new { system = "phone", value = organization.Phone }
+                    new { system = "phone", value = organization.Value }
                 } : null,
                 address = new[]
                 {
                     new
                     {
-                        line = !string.IsNullOrEmpty(organization.AddressLine) ? new[] { organization.AddressLine } : null,
+                        line = !string.IsNullOrEmpty(organization.Line) ? new[] { organization.Line } : null,
                         city = organization.City,
                         state = organization.State,
                         postalCode = organization.PostalCode

@@ -10,4 +10,5 @@ public class PatientSummaryDto
     public int Age { get; set; }
     public string Gender { get; set; } = string.Empty;
     public string? MedicalRecordNumber { get; set; }
+    public string? BirthDate { get; set; }
 }

@@ -2,6 +2,8 @@ namespace TalriTor.API.DTOs
 {
     public class CarePlanDto
     {
+        public string? Id { get; set; }
+        public string? Title { get; set; }
         public string Status { get; set; } = string.Empty;
 
         public string Intent { get; set; } = string.Empty;

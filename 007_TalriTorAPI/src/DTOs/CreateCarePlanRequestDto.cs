@@ -4,7 +4,7 @@ namespace TalriTor.API.DTOs
     /// AlertId is an int, so an absent link arrives as 0, not null; 0 must be read as no linked
     /// alert.
     /// </summary>
-    public class CreateCarePlanRequestDto
+    public partial class CreateCarePlanRequestDto
     {
         // Optional link back to the CDS alert that triggered this plan
         public int AlertId { get; set; }

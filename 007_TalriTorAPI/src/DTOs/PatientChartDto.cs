@@ -95,14 +95,15 @@ public class PatientChartDto
     public string? GeneralPractitionerId { get; set; }
 
     // Clinical snapshot collections
-    public List<ChartConditionDto> Conditions { get; set; } = new();
+    public List<ConditionDto> Conditions { get; set; } = new();
     /// <summary>
     /// Collections start empty rather than null, so clients can iterate them without null checks.
     /// </summary>
-    public List<ChartAllergyDto> Allergies { get; set; } = new();
-    public List<ChartMedicationDto> Medications { get; set; } = new();
-    public List<ChartObservationDto> Observations { get; set; } = new();
+    public List<AllergyDto> Allergies { get; set; } = new();
+    public List<MedicationDto> Medications { get; set; } = new();
+    public List<ObservationDto> Observations { get; set; } = new();
     public List<ChartEncounterDto> Encounters { get; set; } = new();
+    public List<CarePlanDto> CarePlans { get; set; } = new();
 
     // Simple validation messages the front-end can show straight away
     public List<string> ValidationNotes { get; set; } = new();

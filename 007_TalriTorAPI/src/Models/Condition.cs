@@ -49,13 +49,13 @@ public class Condition : BaseEntity
     // Optional relationship with Practitioner
     public string? RecorderId { get; set; }
 
-    [ForeignKey("RecorderId")]
+    [ForeignKey("RecorderId"), InverseProperty(nameof(Practitioner.RecordedConditions))]
     public virtual Practitioner? Recorder { get; set; }
 
     // Optional relationship with Asserter
     public string? AsserterId { get; set; }
 
-    [ForeignKey("AsserterId")]
+    [ForeignKey("AsserterId"), InverseProperty(nameof(Practitioner.AssertedConditions))]
     public virtual Practitioner? Asserter { get; set; }
 
     // FHIR/Medplum fields

@@ -9,24 +9,24 @@ namespace TalriTor.API.Models;
 /// </summary>
 public class Practitioner : BaseEntity
 {
-    public string MedplumId { get; set; } = null;
+    public string? MedplumId { get; set; } = null;
     public DateTime? MedplumLastSyncedAt { get; set; } = null;
-    public string Prefix { get; set; } = null;
-    public string Suffix { get; set; } = null;
-    public string AddressLine1 { get; set; } = null;
-    public string AddressLine2 { get; set; } = null;
+    public string? Prefix { get; set; } = null;
+    public string? Suffix { get; set; } = null;
+    public string? AddressLine1 { get; set; } = null;
+    public string? AddressLine2 { get; set; } = null;
     [Required]
     public DateTime BirthDate { get; set; }
-    public string PhotoContentType { get; set; } = null;
-    public string PhotoUrl { get; set; } = null;
-    public string PhotoTitle { get; set; } = null;
-    public string QualificationSystem { get; set; } = null;
-    public string QualificationCode { get; set; } = null;
-    public string QualificationDisplay { get; set; } = null;
+    public string? PhotoContentType { get; set; } = null;
+    public string? PhotoUrl { get; set; } = null;
+    public string? PhotoTitle { get; set; } = null;
+    public string? QualificationSystem { get; set; } = null;
+    public string? QualificationCode { get; set; } = null;
+    public string? QualificationDisplay { get; set; } = null;
     public DateTime? QualificationStart { get; set; } = null;
     public DateTime? QualificationEnd { get; set; } = null;
-    public string CommunicationCode { get; set; } = null;
-    public string CommunicationDisplay { get; set; } = null;
+    public string? CommunicationCode { get; set; } = null;
+    public string? CommunicationDisplay { get; set; } = null;
     /// <summary>
     /// Each new instance gets its own GUID string. Role records point to it through their
     /// PractitionerId, so changing it after roles exist leaves them pointing at the old value.
@@ -96,12 +96,12 @@ public class PractitionerRole : BaseEntity
     public Practitioner Practitioner { get; set; } = default!;
     [ForeignKey("OrganizationId")]
     public Organization Organization { get; set; } = default!;
-    public string SpecialtyCode { get; set; } = null;
-    public string SpecialtyDisplay { get; set; } = null;
+    public string? SpecialtyCode { get; set; } = null;
+    public string? SpecialtyDisplay { get; set; } = null;
     [ForeignKey("LocationId")]
     public Location Location { get; set; } = default!;
-    public string HealthcareServiceId { get; set; } = null;
-    public string NotAvailableDescription { get; set; } = null;
+    public string? HealthcareServiceId { get; set; } = null;
+    public string? NotAvailableDescription { get; set; } = null;
     public DateTime? NotAvailableStart { get; set; } = null;
     public DateTime? NotAvailableEnd { get; set; } = null;
     /// <summary>

@@ -26,6 +26,7 @@ public class Observation : BaseEntity
     /// Held as a double, so a textual unit such as a UCUM code cannot be stored here.
     /// </summary>
     public double? Unit { get; set; }
+    public string? ValueUnit { get; set; }
     public DateTimeOffset? EffectiveDate { get; set; }
 
     // Relationship with Patient

@@ -57,4 +57,7 @@ public class Organization : BaseEntity
     public string? MedplumId { get; set; }
     public DateTime? MedplumLastSyncedAt { get; set; }
 
+    // Identifier system of the NPI held in Identifier
+    public const string NpiSystem = "http://hl7.org/fhir/sid/us-npi";
+
 }
