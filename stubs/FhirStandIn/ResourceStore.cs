@@ -33,7 +33,11 @@ public class ResourceStore
 
     public bool Delete(string type, string id)
     {
-        lock (_resources) return _resources.Remove(Find(type, id)!);
+        lock (_resources)
+        {
+            var old = Find(type, id);
+            return old is not null && _resources.Remove(old);
+        }
     }
 
     /// <summary>Copies of the stored resources that match, in the order they were first stored.</summary>
