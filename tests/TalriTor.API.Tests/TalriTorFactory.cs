@@ -1,20 +1,20 @@
+using FhirStandIn.Testing;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.Hosting;
 
 namespace TalriTor.API.Tests;
 
 /// <summary>
-/// Starts the real program against the test database. The program reads its settings from .env
-/// in the working directory, so the factory writes that file first.
+/// Starts the real program against the test database and the record-server stand-in. The program
+/// reads its settings from .env in the working directory, so the factory writes that file first.
 /// </summary>
-internal class TalriTorFactory : WebApplicationFactory<Program>
+internal class TalriTorFactory(IDictionary<string, string> settings) : WebApplicationFactory<Program>
 {
     public static readonly string ConnectionString =
         Environment.GetEnvironmentVariable("TALRITOR_TEST_CONNECTION")
         ?? "Host=127.0.0.1;Port=5432;Database=talritor_test;Username=talritor;Password=talritor";
 
-    public TalriTorFactory() : this(new Dictionary<string, string>()) { }
-
-    protected TalriTorFactory(IDictionary<string, string> settings)
+    protected override IHost CreateHost(IHostBuilder builder)
     {
         var env = new Dictionary<string, string>
         {
@@ -27,19 +27,38 @@ internal class TalriTorFactory : WebApplicationFactory<Program>
         foreach (var (key, value) in settings) env[key] = value;
         File.WriteAllLines(Path.Combine(Directory.GetCurrentDirectory(), ".env"),
             env.Select(e => $"{e.Key}={e.Value}"));
+        return base.CreateHost(builder);
     }
 }
 
-/// <summary>The started program, shared by the tests of the "api" collection.</summary>
-public sealed class Api : IDisposable
+/// <summary>The started program and stand-in, shared by the tests of the "api" collection.</summary>
+public sealed class Api : IAsyncLifetime
 {
-    internal TalriTorFactory Factory { get; } = new();
+    public FhirStandInHost StandIn { get; private set; } = null!;
+    internal TalriTorFactory Factory { get; private set; } = null!;
 
     public HttpClient CreateClient() => Factory.CreateClient();
 
     public IServiceProvider Services => Factory.Services;
 
-    public void Dispose() => Factory.Dispose();
+    public async Task InitializeAsync()
+    {
+        StandIn = await FhirStandInHost.StartAsync();
+        Factory = new TalriTorFactory(new Dictionary<string, string>
+        {
+            ["MEDPLUM_BASE_URL"] = StandIn.BaseUrl,
+            ["MEDPLUM_TOKEN_URL"] = StandIn.BaseUrl + "/oauth2/token",
+            ["MEDPLUM_CLIENT_ID"] = "test-client",
+            ["MEDPLUM_CLIENT_SECRET"] = "test-secret",
+        });
+        _ = Factory.Services;
+    }
+
+    public async Task DisposeAsync()
+    {
+        await Factory.DisposeAsync();
+        await StandIn.DisposeAsync();
+    }
 }
 
 [CollectionDefinition("api")]
