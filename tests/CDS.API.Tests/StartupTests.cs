@@ -1,6 +1,10 @@
+// The stand-in has a public Program too, so this program is referenced under the alias "app".
+extern alias app;
 using Microsoft.AspNetCore.Mvc.Testing;
 
 namespace CDS.API.Tests;
+
+using Program = app::Program;
 
 public class StartupTests : IClassFixture<WebApplicationFactory<Program>>
 {
