@@ -1,6 +1,6 @@
 using TalriTor.API.Data;
 using TalriTor.API.Models;
-using TalriTor.API.Services;
+using TalriTor.API.Services.Interfaces;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
@@ -10,12 +10,12 @@ namespace TalriTor.API.Controllers;
 [ApiController]
 [Route("api/[controller]")]
 [Authorize]
-public class CdsController : ControllerBase
+public partial class CdsController : ControllerBase
 {
     private readonly ApplicationDbContext _db;
-    private readonly CdsEvaluationService _evaluationService;
+    private readonly ICdsRulesEngineService _evaluationService;
 
-    public CdsController(ApplicationDbContext db, CdsEvaluationService evaluationService)
+    public CdsController(ApplicationDbContext db, ICdsRulesEngineService evaluationService)
     {
         _db = db;
         _evaluationService = evaluationService;
@@ -24,7 +24,14 @@ public class CdsController : ControllerBase
     [HttpPost("{patientId}/evaluate")]
     public async Task<IActionResult> Evaluate(string patientId)
     {
-        var result = await _evaluationService.EvaluatePatientAsync(patientId);
-        return Ok(result);
+        try
+        {
+            var result = await _evaluationService.EvaluateAsync(patientId);
+            return Ok(result);
+        }
+        catch (KeyNotFoundException ex)
+        {
+            return NotFound(new { message = ex.Message });
+        }
     }
 }

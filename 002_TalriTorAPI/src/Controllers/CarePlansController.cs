@@ -1,15 +1,24 @@
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
-using System.Text.Json;
 using TalriTor.API.Data;
 using TalriTor.API.DTOs;
 using TalriTor.API.Models;
+using TalriTor.API.Services.Interfaces;
 
 namespace TalriTor.API.Controllers
 {
     [ApiController]
     public partial class CarePlansController : ControllerBase
     {
+        private readonly ApplicationDbContext _context;
+        private readonly ICarePlanService _carePlanService;
+
+        public CarePlansController(ApplicationDbContext context, ICarePlanService carePlanService)
+        {
+            _context = context;
+            _carePlanService = carePlanService;
+        }
+
         [HttpGet("api/careplans")]
         public async Task<IActionResult> GetAll()
         {
@@ -24,7 +33,7 @@ namespace TalriTor.API.Controllers
         public async Task<IActionResult> GetByPatient(string patientId)
         {
             var carePlans = await _context.CarePlan
-                .Where(cp => cp.PatientId == patientId)
+                .Where(cp => cp.SubjectPatientId == patientId)
                 .OrderByDescending(x => x.CreatedDate)
                 .ToListAsync();
 
@@ -35,47 +44,39 @@ namespace TalriTor.API.Controllers
         [HttpPost("api/careplans")]
         public async Task<IActionResult> CreateFromAlert([FromBody] CreateCarePlanRequestDto dto)
         {
-            var body = JsonSerializer.SerializeToElement(dto.Body);
-            var entity = new CarePlan
+            try
             {
-                Id = Guid.NewGuid().ToString(),
-                PatientId = dto.PatientId,
-                Title = body.GetProperty("title").GetString(),
-                Status = body.GetProperty("status").GetString(),
-                Intent = body.GetProperty("intent").GetString(),
-                Description = body.TryGetProperty("description", out var description) ? description.GetString() : null,
-                CarePlanJson = body.GetRawText(),
-                CreatedDate = DateTime.UtcNow,
-                ActiveFrom = DateTime.UtcNow
-            };
-
-            _context.CarePlan.Add(entity);
-            await _context.SaveChangesAsync();
-
-            return CreatedAtAction(nameof(GetByPatient), new { patientId = entity.PatientId }, entity);
+                var result = await _carePlanService.CreateAsync(dto);
+                return CreatedAtAction(nameof(GetByPatient), new { patientId = dto.PatientId }, result);
+            }
+            catch (KeyNotFoundException ex)
+            {
+                return NotFound(new { message = ex.Message });
+            }
         }
 
         [HttpPost("api/patients/{patientId}/careplans")]
         public async Task<IActionResult> Create(string patientId, [FromBody] CreateCarePlanRequestDto dto)
         {
-            var body = JsonSerializer.SerializeToElement(dto.Body);
             var entity = new CarePlan
             {
-                Id = Guid.NewGuid().ToString(),
-                PatientId = patientId,
-                Title = body.GetProperty("title").GetString(),
-                Status = body.GetProperty("status").GetString(),
-                Intent = body.GetProperty("intent").GetString(),
-                Description = body.TryGetProperty("description", out var description) ? description.GetString() : null,
-                CarePlanJson = body.GetRawText(),
-                CreatedDate = DateTime.UtcNow,
-                ActiveFrom = DateTime.UtcNow
+                SubjectPatientId = patientId,
+                AuthorPatientId = dto.AuthorPatientId,
+                Status = dto.Status,
+                Intent = dto.Intent,
+                PeriodStart = dto.PeriodStart,
+                PeriodEnd = dto.PeriodEnd,
+                ActivityStatus = dto.ActivityStatus,
+                ActivityScheduledStart = dto.ActivityScheduledStart,
+                ActivityScheduledEnd = dto.ActivityScheduledEnd,
+                ActivityPerformerPractitionerId = dto.ActivityPerformerPractitionerId,
+                CreatedDate = DateTime.UtcNow
             };
 
             _context.CarePlan.Add(entity);
             await _context.SaveChangesAsync();
 
-            return CreatedAtAction(nameof(GetByPatient), new { patientId = entity.PatientId }, entity);
+            return CreatedAtAction(nameof(GetByPatient), new { patientId = entity.SubjectPatientId }, entity);
         }
 
         [HttpPut("api/patients/{patientId}/careplans/{id}")]
@@ -84,14 +85,14 @@ namespace TalriTor.API.Controllers
             var entity = await _context.CarePlan.FirstOrDefaultAsync(cp => cp.Id == id);
             if (entity == null) return NotFound();
 
-            entity.PatientId = dto.PatientId;
-            entity.Title = dto.Title ?? entity.Title;
             entity.Status = dto.Status ?? entity.Status;
             entity.Intent = dto.Intent ?? entity.Intent;
-            entity.Description = dto.Description ?? entity.Description;
-            entity.ActiveFrom = dto.ActiveFrom;
-            entity.ActiveTo = dto.ActiveTo;
-            entity.CarePlanJson = dto.CarePlanJson;
+            entity.PeriodStart = dto.PeriodStart;
+            entity.PeriodEnd = dto.PeriodEnd;
+            entity.ActivityStatus = dto.ActivityStatus;
+            entity.ActivityScheduledStart = dto.ActivityScheduledStart;
+            entity.ActivityScheduledEnd = dto.ActivityScheduledEnd;
+            entity.ActivityPerformerPractitionerId = dto.ActivityPerformerPractitionerId;
 
             await _context.SaveChangesAsync();
             return Ok(entity);

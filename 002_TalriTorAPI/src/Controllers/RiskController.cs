@@ -8,9 +8,7 @@ using RiskAssessment = TalriTor.API.Models.RiskAssessment;
 
 namespace TalriTor.API.Controllers
 {
-    [ApiController]
-    [Authorize]
-    public class RiskController : ControllerBase
+    public partial class RiskController : ControllerBase
     {
         // =====================================================
         // GET ALL RISK ASSESSMENTS ACROSS ALL PATIENTS
@@ -25,23 +23,21 @@ namespace TalriTor.API.Controllers
                 search = search.ToLower();
                 all = all.Where(r =>
                     (r.PatientId?.ToLower().Contains(search) ?? false) ||
-                    (r.Status?.ToLower().Contains(search) ?? false) ||
-                    (r.Score?.ToString().Contains(search) ?? false)
+                    (r.Status?.ToLower().Contains(search) ?? false)
                 ).ToList();
             }
 
             return Ok(all.Select(r => new
             {
                 id = r.Id,
-                r.Description,
-                r.Score,
                 r.Status,
-                r.DateAssessed,
-                r.NnnMappings,
-                r.EvidenceTable,
-                r.ClinicianRecommendation,
+                r.OccurrenceDateTime,
+                r.PerformerPractitionerId,
+                r.NoteText,
+                r.NoteAuthorPractitionerId,
+                r.NoteTime,
                 r.PatientId,
-                patientName = r.Description?.Replace("Risk: ", "") ?? ""
+                patientName = $"{r.Patient?.GivenName} {r.Patient?.FamilyName}".Trim()
             }));
         }
 
@@ -58,31 +54,13 @@ namespace TalriTor.API.Controllers
             return Ok(new
             {
                 id = assessment.Id,
-                assessment.Description,
-                assessment.Score,
                 assessment.Status,
-                assessment.DateAssessed,
-                assessment.NnnMappings,
-                assessment.EvidenceTable,
-                assessment.ClinicianRecommendation,
+                assessment.OccurrenceDateTime,
+                assessment.PerformerPractitionerId,
+                assessment.NoteText,
+                assessment.NoteAuthorPractitionerId,
+                assessment.NoteTime,
                 assessment.PatientId
-            });
-        }
-
-        // =====================================================
-        // RULE ENGINE: CALCULATE SCORE
-        // =====================================================
-        [HttpPost("/api/risk/{patientId}/assess")]
-        public async Task<IActionResult> Assess(string patientId, [FromBody] QuestionnaireDto questionnaire)
-        {
-            var result = await RuleEngine.Evaluate(questionnaire);
-            return Ok(new
-            {
-                result.Score,
-                result.Status,
-                result.NnnMappings,
-                result.EvidenceTable,
-                result.Recommendation
             });
         }
 
@@ -94,15 +72,13 @@ namespace TalriTor.API.Controllers
         {
             var assessment = new RiskAssessment
             {
-                Id = dto.Id ?? Guid.NewGuid().ToString(),
                 PatientId = patientId,
-                Description = dto.Description,
-                Score = dto.Score,
                 Status = dto.Status,
-                DateAssessed = dto.DateAssessed,
-                NnnMappings = dto.NnnMappings,
-                EvidenceTable = dto.EvidenceTable,
-                ClinicianRecommendation = dto.ClinicianRecommendation
+                OccurrenceDateTime = dto.OccurrenceDateTime,
+                PerformerPractitionerId = dto.PerformerPractitionerId,
+                NoteText = dto.NoteText,
+                NoteAuthorPractitionerId = dto.NoteAuthorPractitionerId,
+                NoteTime = dto.NoteTime
             };
 
             var created = await MockDataStore.CreateRiskAssessmentAsync(assessment);
@@ -119,13 +95,12 @@ namespace TalriTor.API.Controllers
             if (existing == null)
                 return NotFound();
 
-            existing.Description = dto.Description;
-            existing.Score = dto.Score;
             existing.Status = dto.Status;
-            existing.DateAssessed = dto.DateAssessed;
-            existing.NnnMappings = dto.NnnMappings;
-            existing.EvidenceTable = dto.EvidenceTable;
-            existing.ClinicianRecommendation = dto.ClinicianRecommendation;
+            existing.OccurrenceDateTime = dto.OccurrenceDateTime;
+            existing.PerformerPractitionerId = dto.PerformerPractitionerId;
+            existing.NoteText = dto.NoteText;
+            existing.NoteAuthorPractitionerId = dto.NoteAuthorPractitionerId;
+            existing.NoteTime = dto.NoteTime;
 
             await MockDataStore.UpdateRiskAssessmentAsync(existing);
             return NoContent();

@@ -1,4 +1,3 @@
-using System.Text.Json;
 using TalriTor.API.DTOs;
 using TalriTor.API.Services.Interfaces;
 
@@ -7,36 +6,19 @@ namespace TalriTor.API.Services
     public class RiskScoringService : IRiskScoringService
     {
         /// <summary>
-        /// Counts answers reading "true" or "yes" in any case, one point each; no question weights
-        /// are used.
+        /// Counts the yes answers of the questionnaire and its additional factors, one point each;
+        /// no question weights are used, and the BMI and pain score do not score.
         /// </summary>
         public async Task<RiskAssessmentResultDto> AssessAsync(string patientId, QuestionnaireDto questionnaire)
         {
             await Task.CompletedTask;
 
-            var score = 0;
-            foreach (var answer in questionnaire.Answers)
-            {
-                if (answer is null)
-                {
-                    continue;
-                }
-
-                // Only the first non-null answer field is used; a false boolean yields "False" and
-                // scores nothing, and dates never score.
-                var answerValue = answer.AnswerBoolean?.ToString()
-                    ?? answer.AnswerString
-                    ?? answer.AnswerInteger?.ToString()
-                    ?? answer.AnswerDate?.ToShortDateString()
-                    ?? answer.AnswerDateTime?.ToString("O")
-                    ?? "";
-
-                if (string.Equals(answerValue, "true", StringComparison.OrdinalIgnoreCase)
-                    || string.Equals(answerValue, "yes", StringComparison.OrdinalIgnoreCase))
-                {
-                    score += 1;
-                }
-            }
+            var factors = typeof(QuestionnaireDto).GetProperties()
+                .Where(answer => answer.PropertyType == typeof(bool) && (bool)answer.GetValue(questionnaire)!)
+                .Select(answer => answer.Name)
+                .Concat(questionnaire.AdditionalFactors.Where(factor => !string.IsNullOrWhiteSpace(factor)))
+                .ToList();
+            var score = factors.Count;
 
             // 0 gives Low, 1 to 2 Moderate, 3 or more High; with four yes answers the score is 4
             // and the level High.
@@ -47,24 +29,14 @@ namespace TalriTor.API.Services
                 _ => "High",
             };
 
-            var disclaimer = "This result is for clinical decision support and does not replace professional medical advice, diagnosis, or treatment.";
-            // Matches the exact strings produced by the switch above, so renaming a level there
-            // changes the follow-up chosen here.
-            var followUp = riskLevel switch
+            return new RiskAssessmentResultDto
             {
-                "High" => "Recommend clinician review within 48 hours.",
-                "Moderate" => "Recommend follow-up within 1 business day.",
-                _ => "Monitor and reassess at standard intervals.",
+                PatientId = patientId,
+                Score = score,
+                RiskLevel = riskLevel,
+                ContributingFactors = factors,
+                AssessedDate = DateTime.UtcNow
             };
-
-            return new RiskAssessmentResultDto(
-                PatientId: patientId,
-                ScreeningType: questionnaire.ScreeningType,
-                Score: score,
-                RiskLevel: riskLevel,
-                Disclaimer: disclaimer,
-                FollowUpRecommendation: followUp
-            );
         }
     }
 }

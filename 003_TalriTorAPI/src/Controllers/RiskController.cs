@@ -11,7 +11,7 @@ namespace TalriTor.API.Controllers;
 [ApiController]
 [Route("api/[controller]")]
 [Authorize]
-public class RiskController(IRiskScoringService scoringService) : ControllerBase
+public partial class RiskController(IRiskScoringService scoringService) : ControllerBase
 {
     /// <summary>
     /// Patient id from the route, answers from the body; scoring is left to IRiskScoringService.

@@ -3,6 +3,7 @@ using TalriTor.API.Data;
 using TalriTor.API.Models;
 using TalriTor.API.Services.Interfaces;
 using Microsoft.EntityFrameworkCore;
+using System.Text.Json;
 
 
 namespace TalriTor.API.Services
@@ -69,8 +70,41 @@ namespace TalriTor.API.Services
             }
 
             var rules = await _db.CdsRule.Where(r => r.Enabled).ToListAsync();
-            foreach (var _ in rules)
+            var allergies = await _db.AllergyIntolerance.Where(a => a.PatientId == patientId).ToListAsync();
+            var observations = await _db.Observation.Where(o => o.PatientId == patientId).ToListAsync();
+            foreach (var rule in rules)
             {
+                var parameters = JsonSerializer.Deserialize<RuleParameters>(rule.ParametersJson, JsonSerializerOptions.Web)!;
+                var met = rule.RuleType switch
+                {
+                    // Each pair is [allergy substance, drug]: met when an allergy names the one and a
+                    // medication the other, both as case-insensitive substrings.
+                    "AllergyDrugConflict" => parameters.ConflictPairs.Any(pair =>
+                        allergies.Any(a => Mentions(a.Substance, pair[0])) &&
+                        activeMedications.Any(m => Mentions(m.MedicationDisplay, pair[1]) || Mentions(m.MedicationName, pair[1]) || Mentions(m.MedicationCode, pair[1]))),
+                    // Abnormal lab values: an observation interpreted as high, low, critically high
+                    // or low, or abnormal.
+                    "ObservationThreshold" => observations.Any(o => AbnormalInterpretations.Contains(o.InterpretationCode ?? "")),
+                    // An active condition with conditionCode lacks an observation of one of the
+                    // requiredObservationCodes, written "system|code" or "code".
+                    "ConditionMedicationGap" => parameters.ConditionCode != null &&
+                        patient.Conditions.Any(c => c.ClinicalStatusCode == "active" && (c.ConditionCode == parameters.ConditionCode || c.Code == parameters.ConditionCode)) &&
+                        parameters.RequiredObservationCodes.Select(code => code.Split('|').Last())
+                            .Any(code => !observations.Any(o => o.ObservationCode == code || o.Code == code)),
+                    _ => false
+                };
+
+                if (met)
+                {
+                    AddAlertIfNew(new CdsAlert
+                    {
+                        PatientId = patientId,
+                        RuleId = rule.RuleId,
+                        Severity = rule.Severity,
+                        Summary = rule.Description,
+                        Recommendation = rule.Recommendation
+                    });
+                }
             }
 
             // Nothing is saved when no new alert was found.
@@ -100,6 +134,22 @@ namespace TalriTor.API.Services
                     Recommendation = a.Recommendation
                 }).ToList()
             };
+        }
+
+        private static readonly HashSet<string> AbnormalInterpretations = new(StringComparer.OrdinalIgnoreCase) { "H", "L", "HH", "LL", "A", "AA" };
+
+        private static bool Mentions(string? text, string term) =>
+            text != null && text.Contains(term, StringComparison.OrdinalIgnoreCase);
+
+        /// <summary>
+        /// The parameters of every rule type, read from CdsRule.ParametersJson; those a rule does
+        /// not give stay empty.
+        /// </summary>
+        private class RuleParameters
+        {
+            public List<List<string>> ConflictPairs { get; set; } = new();
+            public string? ConditionCode { get; set; }
+            public List<string> RequiredObservationCodes { get; set; } = new();
         }
     }
 }
