@@ -21,10 +21,9 @@ public class TokenService : ITokenService
     /// </summary>
     public string GenerateAccessToken(string clinicianName, string patientId, out int expiresInSeconds)
     {
-        IConfigurationSection jwt = _config.GetSection("Jwt");
-        // A missing Jwt:Key throws here; HMAC-SHA256 signing in this library needs a key of at
+        // A missing JWT_KEY throws here; HMAC-SHA256 signing in this library needs a key of at
         // least 256 bits, so at least 32 UTF-8 bytes.
-        SymmetricSecurityKey key = new(Encoding.UTF8.GetBytes(jwt["Key"]!));
+        SymmetricSecurityKey key = new(Encoding.UTF8.GetBytes(_config["JWT_KEY"]!));
         SigningCredentials credentials = new(key, SecurityAlgorithms.HmacSha256);
         expiresInSeconds = 3600;
 
@@ -37,8 +36,8 @@ public class TokenService : ITokenService
         ];
 
         JwtSecurityToken token = new(
-            issuer: jwt["Issuer"],
-            audience: jwt["Audience"],
+            issuer: _config["JWT_ISSUER"],
+            audience: _config["JWT_AUDIENCE"],
             claims: claims,
             expires: DateTime.UtcNow.AddSeconds(expiresInSeconds),
             signingCredentials: credentials);
