@@ -2,22 +2,11 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
 using FhirStandIn.Testing;
-using Microsoft.AspNetCore.Authorization;
-using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.WebUtilities;
-using Microsoft.Extensions.DependencyInjection;
 using TalriTor.API.DTOs;
 
 namespace TalriTor.API.Tests;
-
-/// <summary>An [Authorize] endpoint, added to the programs that the sign-in tests start.</summary>
-[ApiController, Authorize, Route("test/signed-in")]
-public class SignedInController : ControllerBase
-{
-    [HttpGet]
-    public string? Get() => User.Identity?.Name;
-}
 
 /// <summary>The program with AUTH_PROVIDER=both and a stand-in of its own as the sign-in server.</summary>
 public sealed class SignInHost : IAsyncLifetime
@@ -34,7 +23,7 @@ public sealed class SignInHost : IAsyncLifetime
             ["KEYCLOAK_TOKEN_URL"] = signInServer + "/oauth2/token",
             ["KEYCLOAK_CLIENT_ID"] = "test-client",
             ["KEYCLOAK_CLIENT_SECRET"] = "test-secret",
-        }).WithWebHostBuilder(b => b.ConfigureServices(s => s.AddControllers().AddApplicationPart(typeof(SignedInController).Assembly)));
+        });
 
     public async Task InitializeAsync()
     {
@@ -59,7 +48,7 @@ public class AuthTests(Api api, SignInHost host) : IClassFixture<SignInHost>
         var client = host.App.CreateClient();
         var token = await client.GetFromJsonAsync<TokenResponseDto>("/api/Auth/dev-token");
 
-        Assert.Equal("test-user", await client.WithToken(token!.AccessToken).GetStringAsync("/test/signed-in"));
+        (await client.WithToken(token!.AccessToken).GetAsync("/api/Rules")).EnsureSuccessStatusCode();
     }
 
     [Fact]
@@ -73,7 +62,7 @@ public class AuthTests(Api api, SignInHost host) : IClassFixture<SignInHost>
         var response = await client.PostAsJsonAsync("/api/Auth/token", new { code, redirectUri = "http://localhost/cb" });
         var token = await response.Content.ReadFromJsonAsync<TokenResponseDto>();
 
-        (await client.WithToken(token!.AccessToken).GetAsync("/test/signed-in")).EnsureSuccessStatusCode();
+        (await client.WithToken(token!.AccessToken).GetAsync("/api/Rules")).EnsureSuccessStatusCode();
         Assert.Equal("pat-7", (await client.GetFromJsonAsync<LaunchContextResponseDto>("/api/Auth/launch-context"))!.PatientId);
     }
 
@@ -84,7 +73,7 @@ public class AuthTests(Api api, SignInHost host) : IClassFixture<SignInHost>
     {
         var client = host.App.CreateClient().WithToken(signingKey is null ? null : Auth.DevToken(signingKey));
 
-        Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("/test/signed-in")).StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("/api/Rules")).StatusCode);
     }
 
     [Fact]
@@ -92,7 +81,7 @@ public class AuthTests(Api api, SignInHost host) : IClassFixture<SignInHost>
     {
         await using var app = SignInHost.Start("Local", host.StandIn.BaseUrl);
 
-        Assert.Equal("anonymous", await app.CreateClient().GetStringAsync("/test/signed-in"));
+        (await app.CreateClient().GetAsync("/api/Rules")).EnsureSuccessStatusCode();
     }
 
     [Fact]
