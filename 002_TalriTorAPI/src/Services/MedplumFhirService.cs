@@ -866,9 +866,9 @@ namespace TalriTor.API.Services
                         MedplumId = medplumId,
                         FamilyName = family,
                         GivenName = given,
-                        IdentifierValue = npiNumber,
-                        City = city,
-                        State = state,
+                        IdentifierValue = npiNumber ?? string.Empty,
+                        City = city ?? string.Empty,
+                        State = state ?? string.Empty,
                         QualificationDisplay = specialty,
                         IsActive = true
                     });
@@ -1258,12 +1258,12 @@ namespace TalriTor.API.Services
                     {
                         MedplumId = medplumId,
                         Name = name ?? "Unknown",
-                        Identifier = npiNumber,
-                        Value = phone,
-                        Line = line,
-                        City = city,
-                        State = state,
-                        PostalCode = postalCode,
+                        Identifier = npiNumber ?? string.Empty,
+                        Value = phone ?? string.Empty,
+                        Line = line ?? string.Empty,
+                        City = city ?? string.Empty,
+                        State = state ?? string.Empty,
+                        PostalCode = postalCode ?? string.Empty,
                         IsActive = true
                     });
                 }

@@ -3,6 +3,7 @@ using Microsoft.EntityFrameworkCore;
 using TalriTor.API.Data;
 using TalriTor.API.DTOs;
 using TalriTor.API.Models;
+using TalriTor.API.Services.Interfaces;
 
 namespace TalriTor.API.Controllers
 {
@@ -11,10 +12,12 @@ namespace TalriTor.API.Controllers
     public class OrganizationsController : ControllerBase
     {
         private readonly ApplicationDbContext _context;
+        private readonly IMedplumFhirService _medplumFhirService;
 
-        public OrganizationsController(ApplicationDbContext context)
+        public OrganizationsController(ApplicationDbContext context, IMedplumFhirService medplumFhirService)
         {
             _context = context;
+            _medplumFhirService = medplumFhirService;
         }
 
         [HttpGet]
@@ -93,6 +96,18 @@ namespace TalriTor.API.Controllers
             await _context.SaveChangesAsync();
 
             return NoContent();
+        }
+
+        [HttpPost("sync-from-medplum")]
+        public async Task<IActionResult> SyncFromMedplum()
+        {
+            var organizations = await _medplumFhirService.PullAllOrganizationsFromMedplumAsync();
+            foreach (var organization in organizations)
+            {
+                _context.Organization.Add(organization);
+            }
+            await _context.SaveChangesAsync();
+            return Ok(new { imported = organizations.Count });
         }
     }
 }

@@ -3,8 +3,9 @@ namespace TalriTor.API.DTOs;
 /// <summary>
 /// DTO for PractitionerRole data transfer
 /// </summary>
-public class PractitionerRoleDto
+public record PractitionerRoleDto
 {
+    public string? Id { get; init; }
     public string? IdentifierSystem { get; set; }
     public string? IdentifierValue { get; set; }
     

@@ -67,6 +67,29 @@ public class Practitioner : BaseEntity
     public string PostalCode { get; set; } = string.Empty;
     [Required]
     public string Gender { get; set; } = string.Empty;
+    [NotMapped]
+    public string FirstName { get => GivenName; set => GivenName = value; }
+    [NotMapped]
+    public string LastName { get => FamilyName; set => FamilyName = value; }
+    [NotMapped]
+    public string Phone { get => TelecomValue; set => TelecomValue = value; }
+    // Staff record: licence, work and notification settings
+    public string? License { get; set; }
+    public List<string> Qualifications { get; set; } = new();
+    public bool LicenseValid { get; set; }
+    public DateTime? LicenseExpiry { get; set; }
+    public string? Status { get; set; }
+    public string? Role { get; set; }
+    public string? Department { get; set; }
+    public string? Email { get; set; }
+    public int AssignedPatients { get; set; }
+    public bool MfaEnabled { get; set; }
+    public string? PreferredChannel { get; set; }
+    public DateTime? LastLogin { get; set; }
+    public bool NotifyDrPerforms { get; set; }
+    public bool NotifyCriticalLab { get; set; }
+    public bool NotifyCdsAlert { get; set; }
+    public bool NotifyPatientFollowup { get; set; }
     // Navigation properties
     public ICollection<Patient> Patients { get; set; } = new List<Patient>();
     /// <summary>

@@ -42,5 +42,6 @@ namespace TalriTor.API.Services.Interfaces
         Task<string> CreateOrganizationInMedplumAsync(Organization organization);
         Task UpdateOrganizationInMedplumAsync(Organization organization);
         Task DeleteOrganizationInMedplumAsync(string medplumId);
+        Task<string?> CreatePractitionerRoleInMedplumAsync(PractitionerRole practitionerRole);
     }
 }
