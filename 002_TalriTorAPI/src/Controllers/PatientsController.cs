@@ -27,7 +27,7 @@ public class PatientsController : ControllerBase
         if (role != "superuser")
         {
             if (orgId is null) return Forbid();
-            query = query.Where(p => p.ManagingOrganization == $"Organization/{orgId}");
+            query = query.Where(p => p.ManagingOrganizationId == orgId);
         }
 
         var patients = await query.ToListAsync();
@@ -93,7 +93,7 @@ public class PatientsController : ControllerBase
             if (medplumId != null)
             {
                 patient.MedplumId = medplumId;
-                patient.UpdatedAt = DateTime.UtcNow;
+                patient.UpdatedDate = DateTime.UtcNow;
                 await PatientService.SaveChangesAsync();
             }
         }

@@ -70,4 +70,11 @@ namespace TalriTor.API.DTOs
         public string? ManagingOrganizationId { get; set; }
         public string? GeneralPractitionerId { get; set; }
     }
+
+    /// <summary>
+    /// The patient resource kind, as the type argument of ResourceService&lt;T&gt;.
+    /// </summary>
+    public class PatientDto
+    {
+    }
 }

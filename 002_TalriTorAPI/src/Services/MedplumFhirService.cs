@@ -10,9 +10,8 @@ namespace TalriTor.API.Services
     public partial class MedplumFhirService : IMedplumFhirService
     {
         /// <summary>
-        /// Shared by every request this service makes; the bearer header is set on
-        /// DefaultRequestHeaders, so concurrent calls on the same client overwrite each other's
-        /// token.
+        /// Shared by every request this service makes; each request carries its own bearer header
+        /// (SendAsync), so concurrent calls on the same client never see each other's token.
         /// </summary>
         private readonly HttpClient _httpClient;
         private readonly IMedplumAuthService _authService;
@@ -53,9 +52,20 @@ namespace TalriTor.API.Services
         }
 
         /// <summary>
-        /// Generic helper to perform FHIR POST with OAuth refresh on 401
+        /// Sends one request to the FHIR base with the bearer token on the request itself.
         /// </summary>
-        private async Task<string?> CreateResourceInMedplumInternalAsync(string resourceName, object fhirResource)
+        private Task<HttpResponseMessage> SendAsync(HttpMethod method, string url, string accessToken, HttpContent? content = null)
+        {
+            var request = new HttpRequestMessage(method, url) { Content = content };
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
+            return _httpClient.SendAsync(request);
+        }
+
+        /// <summary>
+        /// Generic helper to perform FHIR POST with OAuth refresh on 401. A callerToken (e.g. the
+        /// signed-in user's) is sent first; the retry uses the auth service's token.
+        /// </summary>
+        internal async Task<string?> CreateResourceInMedplumInternalAsync(string resourceName, object fhirResource, string? callerToken = null)
         {
             // Returns null on every failure (null resource, no token, non-success status, missing
             // id, any exception), so callers can only tell success from failure, not why.
@@ -70,15 +80,15 @@ namespace TalriTor.API.Services
             var fhirJson = JsonSerializer.Serialize(fhirResource, new JsonSerializerOptions { WriteIndented = true });
             _logger.LogInformation("Posting {Resource} to Medplum. Payload: {Payload}", resourceName, fhirJson);
 
+            // The auth service is asked even when the caller brings a token, so that its answer
+            // after a 401 is a new token rather than the one kept in .env.
             var accessToken = await _authService.GetAccessTokenAsync();
+            accessToken = callerToken ?? accessToken;
             if (string.IsNullOrEmpty(accessToken))
             {
                 _logger.LogError("No valid access token for {Resource} creation", resourceName);
                 return null;
             }
-
-            _httpClient.DefaultRequestHeaders.Authorization =
-                new AuthenticationHeaderValue("Bearer", accessToken);
 
             var content = new StringContent(fhirJson, Encoding.UTF8, "application/fhir+json");
             HttpResponseMessage response;
@@ -87,7 +97,7 @@ namespace TalriTor.API.Services
             {
                 // The same StringContent instance is posted again on the retry below; the retry
                 // relies on it being sendable a second time.
-                response = await _httpClient.PostAsync($"{resourceName}", content);
+                response = await SendAsync(HttpMethod.Post, resourceName, accessToken, content);
 
                 // If 401 → force token refresh and retry once
                 if (!response.IsSuccessStatusCode && response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
@@ -104,10 +114,7 @@ namespace TalriTor.API.Services
                         return null;
                     }
 
-                    _httpClient.DefaultRequestHeaders.Authorization =
-                        new AuthenticationHeaderValue("Bearer", accessToken);
-
-                    response = await _httpClient.PostAsync($"{resourceName}", content);
+                    response = await SendAsync(HttpMethod.Post, resourceName, accessToken, content);
                 }
 
                 if (!response.IsSuccessStatusCode)
@@ -168,9 +175,6 @@ namespace TalriTor.API.Services
                 return;
             }
 
-            _httpClient.DefaultRequestHeaders.Authorization =
-                new AuthenticationHeaderValue("Bearer", accessToken);
-
             var content = new StringContent(fhirJson, Encoding.UTF8, "application/fhir+json");
             HttpResponseMessage response;
 
@@ -178,7 +182,7 @@ namespace TalriTor.API.Services
             {
                 // The payload built by each caller also carries the same id, because a FHIR update
                 // needs the URL id and the body id to agree.
-                response = await _httpClient.PutAsync($"{resourceName}/{medplumId}", content);
+                response = await SendAsync(HttpMethod.Put, $"{resourceName}/{medplumId}", accessToken, content);
 
                 // If 401 → force token refresh and retry once
                 if (!response.IsSuccessStatusCode && response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
@@ -192,10 +196,7 @@ namespace TalriTor.API.Services
                         return;
                     }
 
-                    _httpClient.DefaultRequestHeaders.Authorization =
-                        new AuthenticationHeaderValue("Bearer", accessToken);
-
-                    response = await _httpClient.PutAsync($"{resourceName}/{medplumId}", content);
+                    response = await SendAsync(HttpMethod.Put, $"{resourceName}/{medplumId}", accessToken, content);
                 }
 
                 if (!response.IsSuccessStatusCode)
@@ -244,16 +245,13 @@ namespace TalriTor.API.Services
                 return;
             }
 
-            _httpClient.DefaultRequestHeaders.Authorization =
-                new AuthenticationHeaderValue("Bearer", accessToken);
-
             HttpResponseMessage response;
 
             try
             {
                 // Deletes are only logged; nothing is returned, so callers cannot learn whether
                 // the server removed the resource.
-                response = await _httpClient.DeleteAsync($"{resourceName}/{medplumId}");
+                response = await SendAsync(HttpMethod.Delete, $"{resourceName}/{medplumId}", accessToken);
 
                 // If 401 → force token refresh and retry once
                 if (!response.IsSuccessStatusCode && response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
@@ -267,10 +265,7 @@ namespace TalriTor.API.Services
                         return;
                     }
 
-                    _httpClient.DefaultRequestHeaders.Authorization =
-                        new AuthenticationHeaderValue("Bearer", accessToken);
-
-                    response = await _httpClient.DeleteAsync($"{resourceName}/{medplumId}");
+                    response = await SendAsync(HttpMethod.Delete, $"{resourceName}/{medplumId}", accessToken);
                 }
 
                 if (!response.IsSuccessStatusCode)
@@ -299,15 +294,17 @@ namespace TalriTor.API.Services
         {
             var allResources = new List<JsonElement>();
             // Fetches pages of 50; with patientId it filters by the FHIR "subject" search
-            // parameter, so it suits only resource types that have a subject.
+            // parameter ("patient" for AllergyIntolerance, which has no subject), so it suits only
+            // resource types that have one of them.
+            var patientParameter = resourceType == "AllergyIntolerance" ? "patient" : "subject";
             string? url = string.IsNullOrEmpty(patientId) 
                 ? $"{resourceType}?_count=50" 
-                : $"{resourceType}?subject=Patient/{patientId}&_count=50";
+                : $"{resourceType}?{patientParameter}=Patient/{patientId}&_count=50";
 
             try
             {
-                // Unlike the write helpers, reads never retry on 401; a failed page ends the loop
-                // and the pages already read are still returned.
+                // A 401 is retried once with a new token, as the write helpers do; a failed page
+                // ends the loop and the pages already read are still returned.
                 var token = await _authService.GetAccessTokenAsync();
                 if (string.IsNullOrEmpty(token))
                 {
@@ -315,16 +312,16 @@ namespace TalriTor.API.Services
                     return allResources;
                 }
 
-                _httpClient.DefaultRequestHeaders.Authorization =
-                    new AuthenticationHeaderValue("Bearer", token);
-
                 // Follows Bundle "next" links until none remain, so a server that always returns a
                 // next link would keep this loop running.
                 while (!string.IsNullOrEmpty(url))
                 {
                     _logger.LogDebug("Calling Medplum API: {Url}", url);
 
-                    var response = await _httpClient.GetAsync(url);
+                    var response = await SendAsync(HttpMethod.Get, url, token);
+                    if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized &&
+                        !string.IsNullOrEmpty(token = await _authService.GetAccessTokenAsync()))
+                        response = await SendAsync(HttpMethod.Get, url, token);
                     if (!response.IsSuccessStatusCode)
                     {
                         var errorBody = await response.Content.ReadAsStringAsync();
@@ -457,11 +454,11 @@ namespace TalriTor.API.Services
                     return null;
                 }
 
-                _httpClient.DefaultRequestHeaders.Authorization =
-                    new AuthenticationHeaderValue("Bearer", token);
-
                 // 1. Get Patient Resource
-                var patientResponse = await _httpClient.GetAsync($"Patient/{patientId}");
+                var patientResponse = await SendAsync(HttpMethod.Get, $"Patient/{patientId}", token);
+                if (patientResponse.StatusCode == System.Net.HttpStatusCode.Unauthorized &&
+                    !string.IsNullOrEmpty(token = await _authService.GetAccessTokenAsync()))
+                    patientResponse = await SendAsync(HttpMethod.Get, $"Patient/{patientId}", token);
                 if (!patientResponse.IsSuccessStatusCode)
                 {
                     _logger.LogError("Failed to find patient {PatientId} in Medplum", patientId);
@@ -487,8 +484,8 @@ namespace TalriTor.API.Services
 
                 // 2. Fetch Conditions, Observations, Allergies, Medications, CarePlans
                 var resourceTypes = new[] { "Condition", "Observation", "AllergyIntolerance", "MedicationRequest", "CarePlan" };
-                // The five list reads run concurrently on the shared client, after the
-                // authorization header has been set once above.
+                // The five list reads run concurrently on the shared client, each request with its
+                // own authorization header.
                 var chartTasks = resourceTypes.Select(rt => 
                     GetMedplumResourcesInternalAsync(rt, patientId)
                 ).ToList();
@@ -617,23 +614,7 @@ namespace TalriTor.API.Services
         /// </summary>
         public async Task<string?> CreatePatientInMedplumAsync(Patient patient)
         {
-            var fhirPatient = new
-            {
-                resourceType = "Patient",
-                name = new[]
-                {
-                    new
-                    {
-                        family = patient.FamilyName,
-                        given = new[] { patient.GivenName }
-                    }
-                },
-                gender = patient.Gender.ToLower(),
-                birthDate = patient.BirthDate.ToString("yyyy-MM-dd"),
-                active = patient.IsActive
-            };
-
-            return await CreateResourceInMedplumInternalAsync("Patient", fhirPatient);
+            return await CreateResourceInMedplumInternalAsync("Patient", patient.ToFhirPatient());
         }
 
         public async Task UpdatePatientInMedplumAsync(Patient patient)
