@@ -847,9 +847,10 @@ namespace TalriTor.API.Services
                         MedplumId = medplumId,
                         FamilyName = family,
                         GivenName = given,
-                        IdentifierValue = npiNumber,
-                        City = city,
-                        State = state,
+                        // The model's columns are required: an absent value is stored empty.
+                        IdentifierValue = npiNumber ?? string.Empty,
+                        City = city ?? string.Empty,
+                        State = state ?? string.Empty,
                         QualificationDisplay = specialty,
                         IsActive = true
                     });
@@ -1239,12 +1240,13 @@ namespace TalriTor.API.Services
                     {
                         MedplumId = medplumId,
                         Name = name ?? "Unknown",
-                        Identifier = npiNumber,
-                        Value = phone,
-                        Line = line,
-                        City = city,
-                        State = state,
-                        PostalCode = postalCode,
+                        // The model's columns are required: an absent value is stored empty.
+                        Identifier = npiNumber ?? string.Empty,
+                        Value = phone ?? string.Empty,
+                        Line = line ?? string.Empty,
+                        City = city ?? string.Empty,
+                        State = state ?? string.Empty,
+                        PostalCode = postalCode ?? string.Empty,
                         IsActive = true
                     });
                 }
