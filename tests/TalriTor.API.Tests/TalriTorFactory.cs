@@ -1,5 +1,7 @@
 using FhirStandIn.Testing;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.EntityFrameworkCore;
+using TalriTor.API.Data;
 using Microsoft.Extensions.Hosting;
 
 namespace TalriTor.API.Tests;
@@ -43,6 +45,12 @@ public sealed class Api : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
+        // Each run starts on an empty database, which the program's start fills. Npgsql reads the
+        // program's timestamp switch once per process, so it is set before this first use.
+        AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
+        await using (var db = new ApplicationDbContext(new DbContextOptionsBuilder<ApplicationDbContext>()
+            .UseNpgsql(TalriTorFactory.ConnectionString).Options))
+            await db.Database.EnsureDeletedAsync();
         StandIn = await FhirStandInHost.StartAsync();
         Factory = new TalriTorFactory(new Dictionary<string, string>
         {
