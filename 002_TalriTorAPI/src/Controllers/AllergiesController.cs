@@ -19,11 +19,11 @@ namespace TalriTor.API.Controllers
                 {
                     Id = a.Id,
                     PatientId = a.PatientId,
-                    Substance = a.AllergyJson,
+                    Substance = a.Substance,
                     ClinicalStatus = a.ClinicalStatus,
                     VerificationStatus = a.VerificationStatus,
                     LastOccurrence = a.LastOccurrence,
-                    Reaction = a.ReactionManifestation,
+                    Reaction = a.Reaction,
                     Severity = a.ReactionSeverity
                 })
                 .ToListAsync();
@@ -40,16 +40,16 @@ namespace TalriTor.API.Controllers
                 {
                     Id = a.Id,
                     PatientId = a.PatientId,
-                    Substance = a.AllergyJson,
+                    Substance = a.Substance,
                     ClinicalStatus = a.ClinicalStatus,
                     VerificationStatus = a.VerificationStatus,
                     LastOccurrence = a.LastOccurrence,
-                    Reaction = a.ReactionManifestation,
+                    Reaction = a.Reaction,
                     Severity = a.ReactionSeverity
                 })
                 .FirstOrDefaultAsync();
 
-            if (allergy == null) return NoContent();
+            if (allergy == null) return NotFound();
 
             return Ok(allergy);
         }
@@ -80,10 +80,11 @@ namespace TalriTor.API.Controllers
                         new { manifestation = new[] { new { coding = new[] { new { system = "http://snomed.info/sct", code = request.Reaction, display = request.Reaction } } } }, severity = request.Severity ?? "mild" }
                     }
                 }),
+                Substance = request.Substance,
                 ClinicalStatus = "active",
                 VerificationStatus = "confirmed",
                 LastOccurrence = request.LastOccurrence,
-                ReactionManifestation = request.Reaction,
+                Reaction = request.Reaction,
                 ReactionSeverity = request.Severity
             };
 
@@ -98,7 +99,7 @@ namespace TalriTor.API.Controllers
                 ClinicalStatus = entity.ClinicalStatus,
                 VerificationStatus = entity.VerificationStatus,
                 LastOccurrence = entity.LastOccurrence,
-                Reaction = entity.ReactionManifestation,
+                Reaction = entity.Reaction,
                 Severity = entity.ReactionSeverity
             };
 
@@ -112,11 +113,11 @@ namespace TalriTor.API.Controllers
             if (entity == null) return NotFound();
 
             entity.PatientId = request.PatientId;
-            entity.AllergyJson = request.Substance;
+            entity.Substance = request.Substance;
             entity.ClinicalStatus = request.ClinicalStatus;
             entity.VerificationStatus = request.VerificationStatus;
             entity.LastOccurrence = request.LastOccurrence;
-            entity.ReactionManifestation = request.Reaction;
+            entity.Reaction = request.Reaction;
             entity.ReactionSeverity = request.Severity;
 
             await _context.SaveChangesAsync();
@@ -129,7 +130,7 @@ namespace TalriTor.API.Controllers
                 ClinicalStatus = entity.ClinicalStatus,
                 VerificationStatus = entity.VerificationStatus,
                 LastOccurrence = entity.LastOccurrence,
-                Reaction = entity.ReactionManifestation,
+                Reaction = entity.Reaction,
                 Severity = entity.ReactionSeverity
             };
 

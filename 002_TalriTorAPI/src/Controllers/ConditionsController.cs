@@ -1,6 +1,7 @@
 using System.Security.Claims;
 using TalriTor.API.DTOs;
 using TalriTor.API.Services;
+using static TalriTor.API.Services.PatientAccess;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 
@@ -19,7 +20,7 @@ public partial class ConditionsController : ControllerBase
     {
         if (!(User.FindFirst("isAdmin")?.Value is "1" or "true" || User.IsInRole("admin")))
             return StatusCode(403);
-        return Ok(new { message = "Admin only: implement ConditionService.GetAllConditionsAsync()" });
+        return Ok(await ConditionService.GetAllConditionsAsync());
     }
 
     /// <summary>

@@ -1,5 +1,6 @@
 using TalriTor.API.DTOs;
 using TalriTor.API.Services;
+using static TalriTor.API.Services.PatientAccess;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using System.Security.Claims;

@@ -8,15 +8,17 @@ using Microsoft.EntityFrameworkCore;
 namespace TalriTor.API.Controllers
 {
     [ApiController]
-    public class ObservationsController : ControllerBase
+    public partial class ObservationsController : ControllerBase
     {
         private readonly ApplicationDbContext _db;
         private readonly IValidationService _validation;
+        private readonly IMedplumFhirService _medplumFhirService;
 
-        public ObservationsController(ApplicationDbContext db, IValidationService validation)
+        public ObservationsController(ApplicationDbContext db, IValidationService validation, IMedplumFhirService medplumFhirService)
         {
             _db = db;
             _validation = validation;
+            _medplumFhirService = medplumFhirService;
         }
 
         [HttpGet("api/observations")]
@@ -127,6 +129,22 @@ namespace TalriTor.API.Controllers
             _db.Observation.Remove(observation);
             await _db.SaveChangesAsync();
             return NoContent();
+        }
+
+        [HttpPost("sync-from-medplum")]
+        public async Task<IActionResult> SyncFromMedplum()
+        {
+            var observations = await _medplumFhirService.PullAllObservationsFromMedplumAsync();
+            foreach (var observation in observations)
+            {
+                var exists = await _db.Observation.AnyAsync(x => x.MedplumId == observation.MedplumId);
+                if (!exists)
+                {
+                    _db.Observation.Add(observation);
+                }
+            }
+            await _db.SaveChangesAsync();
+            return Ok(new { imported = observations.Count });
         }
     }
 }

@@ -34,5 +34,10 @@ namespace TalriTor.API.DTOs
         public string? RecorderPractitionerId { get; set; }
 
         public string? PatientId { get; set; }
+
+        public string? Substance { get; set; }
+        public string? Reaction { get; set; }
+        public string? Severity { get; set; }
+        public DateTime? LastOccurrence { get; set; }
     }
 }

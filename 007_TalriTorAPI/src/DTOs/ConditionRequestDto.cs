@@ -1,3 +1,4 @@
+#nullable disable
 namespace TalriTor.API.DTOs;
 
 /// <summary>

@@ -15,6 +15,9 @@ public class AllergyIntolerance : BaseEntity
     public string? Criticality { get; set; }
     public string? Substance { get; set; }
     public string? Reaction { get; set; }
+    public string? ReactionSeverity { get; set; }
+    public DateTime? LastOccurrence { get; set; }
+    public string? AllergyJson { get; set; }
 
     // Relationship with Patient
     public string? PatientId { get; set; }
