@@ -12,12 +12,12 @@ namespace TalriTor.API.Tests;
 /// </summary>
 public static class Auth
 {
-    public static string DevToken(string key = "test-signing-key-of-at-least-32-characters") =>
+    public static string DevToken(string key = "test-signing-key-of-at-least-32-characters", Dictionary<string, object>? claims = null) =>
         new JsonWebTokenHandler().CreateToken(new SecurityTokenDescriptor
         {
             Issuer = "TalriTor",
             Audience = "TalriTorClients",
-            Claims = new Dictionary<string, object> { [ClaimTypes.Name] = "test-user", ["patient_id"] = "test-patient-123" },
+            Claims = new Dictionary<string, object>(claims ?? []) { [ClaimTypes.Name] = "test-user", ["patient_id"] = "test-patient-123" },
             Expires = DateTime.UtcNow.AddHours(1),
             SigningCredentials = new(new SymmetricSecurityKey(Encoding.UTF8.GetBytes(key)), SecurityAlgorithms.HmacSha256)
         });

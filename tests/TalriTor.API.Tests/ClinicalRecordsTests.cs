@@ -1,11 +1,8 @@
 using System.Net;
-using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.IdentityModel.JsonWebTokens;
-using Microsoft.IdentityModel.Tokens;
 using TalriTor.API.Data;
 using TalriTor.API.Models;
 
@@ -14,21 +11,7 @@ namespace TalriTor.API.Tests;
 [Collection("api")]
 public class ClinicalRecordsTests(Api api)
 {
-    private HttpClient Client()
-    {
-        var token = new JsonWebTokenHandler().CreateToken(new SecurityTokenDescriptor
-        {
-            Issuer = "TalriTor",
-            Audience = "TalriTorClients",
-            Claims = new Dictionary<string, object> { ["sub"] = "tester", ["isAdmin"] = "true" },
-            SigningCredentials = new SigningCredentials(
-                new SymmetricSecurityKey(Encoding.UTF8.GetBytes("test-signing-key-of-at-least-32-characters")),
-                SecurityAlgorithms.HmacSha256)
-        });
-        var client = api.CreateClient();
-        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-        return client;
-    }
+    private HttpClient Client() => api.CreateClient().WithToken(Auth.DevToken(claims: new() { ["isAdmin"] = "true" }));
 
     private string NewPatient()
     {

@@ -1,11 +1,7 @@
-using System.IdentityModel.Tokens.Jwt;
 using System.Net;
 using System.Net.Http.Json;
-using System.Security.Claims;
-using System.Text;
 using System.Text.Json;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.IdentityModel.Tokens;
 using TalriTor.API.Data;
 using TalriTor.API.Models;
 
@@ -14,17 +10,7 @@ namespace TalriTor.API.Tests;
 [Collection("api")]
 public class DecisionSupportTests(Api api)
 {
-    private HttpClient Client()
-    {
-        var token = new JwtSecurityToken("TalriTor", "TalriTorClients", [new Claim("sub", "tester")],
-            expires: DateTime.UtcNow.AddHours(1),
-            signingCredentials: new SigningCredentials(
-                new SymmetricSecurityKey(Encoding.UTF8.GetBytes("test-signing-key-of-at-least-32-characters")),
-                SecurityAlgorithms.HmacSha256));
-        var client = api.CreateClient();
-        client.DefaultRequestHeaders.Authorization = new("Bearer", new JwtSecurityTokenHandler().WriteToken(token));
-        return client;
-    }
+    private HttpClient Client() => api.CreateClient().WithToken(Auth.DevToken());
 
     private async Task<string> NewPatient(Action<ApplicationDbContext, string>? records = null)
     {

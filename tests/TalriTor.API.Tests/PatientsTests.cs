@@ -1,10 +1,6 @@
 using System.Net;
-using System.Net.Http.Headers;
 using System.Net.Http.Json;
-using System.Text;
 using System.Text.Json;
-using Microsoft.IdentityModel.JsonWebTokens;
-using Microsoft.IdentityModel.Tokens;
 using TalriTor.API.Services;
 
 namespace TalriTor.API.Tests;
@@ -15,19 +11,12 @@ public class PatientsTests(Api api)
 {
     private readonly HttpClient _fhir = api.StandIn.CreateFhirClient();
 
-    // The app's own JWT as issue 5's Bearer handler accepts it, with a role and organization.
+    // The app's own JWT with a role and organization.
     private HttpClient Client(string role = "superuser", string? orgId = null)
     {
-        var claims = new Dictionary<string, object> { ["sub"] = "tester", ["role"] = role };
+        var claims = new Dictionary<string, object> { ["role"] = role };
         if (orgId is not null) claims["org_id"] = orgId;
-        var token = new JsonWebTokenHandler().CreateToken(new SecurityTokenDescriptor
-        {
-            Issuer = "TalriTor", Audience = "TalriTorClients", Claims = claims, Expires = DateTime.UtcNow.AddHours(1),
-            SigningCredentials = new(new SymmetricSecurityKey(Encoding.UTF8.GetBytes("test-signing-key-of-at-least-32-characters")), SecurityAlgorithms.HmacSha256)
-        });
-        var client = api.CreateClient();
-        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-        return client;
+        return api.CreateClient().WithToken(Auth.DevToken(claims: claims));
     }
 
     private static async Task<JsonElement> Json(HttpResponseMessage response) => await response.Content.ReadFromJsonAsync<JsonElement>();
