@@ -14,6 +14,8 @@ public class Client
     public string ClientId { get; set; } = "";
     public string? ClientSecret { get; set; }
     public string[] RedirectUris { get; set; } = [];
+    // The "role" claim of the tokens issued to this client (TalriTor.API's patient routes read it)
+    public string? Role { get; set; }
 }
 
 public class SignIn(IConfiguration configuration, ResourceStore store)
@@ -100,6 +102,8 @@ public class SignIn(IConfiguration configuration, ResourceStore store)
         var claims = new Dictionary<string, object> { ["sub"] = client.ClientId, ["client_id"] = client.ClientId, ["scope"] = scope };
         if (patient is not null)
             claims["patient"] = patient;
+        if (client.Role is not null)
+            claims["role"] = client.Role;
         var token = _tokens.CreateToken(new SecurityTokenDescriptor
         {
             Issuer = BaseUrl(request), Audience = audience ?? client.ClientId, Claims = claims,
