@@ -18,8 +18,7 @@ namespace TalriTor.API.Services
         public static async Task<CdsRule> CreateCdsRuleAsync(CdsRuleRequestDto request)
         {
             var rule = new CdsRule();
-            CopyCdsRule(request, rule);
-            RequestServices.Db.CdsRules.Add(rule);
+            RequestServices.Db.CdsRules.Add(rule).CurrentValues.SetValues(request);
             await RequestServices.Db.SaveChangesAsync();
             return rule;
         }
@@ -28,7 +27,7 @@ namespace TalriTor.API.Services
         {
             var rule = await GetCdsRuleByIdAsync(id);
             if (rule == null) return null;
-            CopyCdsRule(request, rule);
+            RequestServices.Db.Entry(rule).CurrentValues.SetValues(request);
             await RequestServices.Db.SaveChangesAsync();
             return rule;
         }
@@ -40,17 +39,6 @@ namespace TalriTor.API.Services
             RequestServices.Db.CdsRules.Remove(rule);
             await RequestServices.Db.SaveChangesAsync();
             return true;
-        }
-
-        private static void CopyCdsRule(CdsRuleRequestDto request, CdsRule rule)
-        {
-            rule.RuleId = request.RuleId;
-            rule.RuleType = request.RuleType;
-            rule.Description = request.Description;
-            rule.ParametersJson = request.ParametersJson;
-            rule.Severity = request.Severity;
-            rule.Recommendation = request.Recommendation;
-            rule.Enabled = request.Enabled;
         }
 
         public static Task<List<RiskAssessment>> GetAllRiskAssessmentsAcrossPatientsAsync() =>
