@@ -57,6 +57,36 @@ public class CdsApiTests : IAsyncLifetime
         Assert.Empty(roe.Alerts);
     }
 
+    [Fact]
+    public async Task Dashboard_reads_every_page_of_a_search()
+    {
+        using var fhir = _fhir.CreateFhirClient();
+        var id = (await (await fhir.PostAsJsonAsync("Patient", new { birthDate = "1990-01-01" })).Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetString();
+        var subject = new { reference = "Patient/" + id };
+        for (var i = 0; i < 21; i++)
+            await fhir.PostAsJsonAsync("Observation", new { subject, code = new { text = "Heart Rate" }, valueQuantity = new { value = 70 } });
+        await fhir.PostAsJsonAsync("Observation", new { subject, code = new { text = "HbA1c" }, valueQuantity = new { value = 9.1 } });
+
+        var dashboard = (await _client.GetFromJsonAsync<DashboardResponse>($"/api/CDS/{id}"))!;
+
+        Assert.Equal(22, dashboard.Observations.Count);
+        Assert.Contains("Metabolic Risk", dashboard.Alerts.Select(a => a.Title));
+    }
+
+    [Fact]
+    public async Task Blood_pressure_reads_systolic_first_whatever_the_stored_order()
+    {
+        using var fhir = _fhir.CreateFhirClient();
+        var id = (await (await fhir.PostAsJsonAsync("Patient", new { birthDate = "1950-01-01" })).Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetString();
+        static object Component(string code, int value) => new { code = new { coding = new[] { new { system = "http://loinc.org", code } } }, valueQuantity = new { value } };
+        await fhir.PostAsJsonAsync("Observation", new { subject = new { reference = "Patient/" + id }, code = new { text = "Blood Pressure" }, component = new[] { Component("8462-4", 95), Component("8480-6", 170) } });
+
+        var dashboard = (await _client.GetFromJsonAsync<DashboardResponse>($"/api/CDS/{id}"))!;
+
+        Assert.Equal("170/95", dashboard.Observations.Single().Value);
+        Assert.Contains("Hypertension Risk", dashboard.Alerts.Select(a => a.Title));
+    }
+
     [Theory]
     [InlineData("real", "Test Doe", "Test Roe")]
     [InlineData("conditions", "Condition of Doe", "Condition of Roe")]

@@ -107,9 +107,11 @@ public class FhirService
 
                 ObservationName = Concept(x, "code"),
 
-                // Blood pressure comes as components: "systolic/diastolic"
+                // Blood pressure comes as components: "systolic/diastolic" (the diastolic, LOINC 8462-4, goes last)
                 Value = x.TryGetProperty("component", out var components)
-                    ? string.Join("/", components.EnumerateArray().Select(c => Text(c, "valueQuantity", "value")))
+                    ? string.Join("/", components.EnumerateArray()
+                        .OrderBy(c => Text(c, "code", "coding", "code") == "8462-4")
+                        .Select(c => Text(c, "valueQuantity", "value")))
                     : Text(x, "valueQuantity", "value"),
 
                 Unit = x.TryGetProperty("component", out components)
@@ -158,17 +160,28 @@ public class FhirService
         return bundle.GetProperty("total").GetInt32();
     }
 
-    // The resources of a search bundle
+    // The resources of a search, on every page of its bundle ("next" links)
     private async Task<List<JsonElement>>
         SearchAsync(string resourceType, string patientId)
     {
-        var bundle =
-            await _httpClient.GetFromJsonAsync<JsonElement>(
-                $"{resourceType}?patient={Uri.EscapeDataString(patientId)}");
+        var resources = new List<JsonElement>();
 
-        return bundle.TryGetProperty("entry", out var entries)
-            ? entries.EnumerateArray().Select(e => e.GetProperty("resource")).ToList()
-            : new List<JsonElement>();
+        string? url = $"{resourceType}?patient={Uri.EscapeDataString(patientId)}";
+
+        while (url != null)
+        {
+            var bundle =
+                await _httpClient.GetFromJsonAsync<JsonElement>(url);
+
+            if (bundle.TryGetProperty("entry", out var entries))
+                resources.AddRange(entries.EnumerateArray().Select(e => e.GetProperty("resource")));
+
+            url = bundle.TryGetProperty("link", out var links)
+                ? links.EnumerateArray().Where(l => Text(l, "relation") == "next").Select(l => Text(l, "url")).FirstOrDefault()
+                : null;
+        }
+
+        return resources;
     }
 
     // Text of a CodeableConcept: its text, else the first coding's display or code
