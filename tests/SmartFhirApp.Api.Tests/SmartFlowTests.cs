@@ -59,6 +59,20 @@ public class SmartFlowTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task An_inactive_diabetes_diagnosis_raises_no_diabetes_alert()
+    {
+        using var fhir = _fhir.CreateFhirClient();
+        (await fhir.PutAsJsonAsync("Patient/p2", new { resourceType = "Patient", id = "p2" })).EnsureSuccessStatusCode();
+        (await fhir.PostAsJsonAsync("Condition", new { resourceType = "Condition", subject = new { reference = "Patient/p2" }, code = new { text = "Diabetes mellitus type 2" }, clinicalStatus = new { text = "inactive" } })).EnsureSuccessStatusCode();
+
+        var launch = JsonNode.Parse(await _app.GetStringAsync($"/api/smart/launch?iss={Uri.EscapeDataString(_fhir.FhirBaseUrl)}&launch=p2"))!;
+        var dashboard = await DashboardAsync(_app, await SignInAsync(_app, launch["authorizeUrl"]!.ToString()));
+
+        Assert.Equal("inactive", dashboard["conditions"]![0]!["clinicalStatus"]!.ToString());
+        Assert.DoesNotContain(dashboard["cdsAlerts"]!.AsArray(), a => a!["detail"]!.ToString() == "Active diabetes diagnosis on record.");
+    }
+
+    [Fact]
     public async Task Login_redirects_to_the_sign_in_of_the_configured_server()
     {
         var login = await _app.GetAsync("/api/smart/login");
@@ -82,8 +96,9 @@ public class SmartFlowTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task Dashboard_answers_401_for_an_unknown_or_expired_session()
+    public async Task Dashboard_answers_401_for_a_missing_unknown_or_expired_session()
     {
+        Assert.Equal(HttpStatusCode.Unauthorized, (await _app.GetAsync("/api/smart/dashboard")).StatusCode);
         Assert.Equal(HttpStatusCode.Unauthorized, (await _app.GetAsync("/api/smart/dashboard?session=unknown")).StatusCode);
 
         var appPage = await SignInAsync(_app, (await _app.GetAsync("/api/smart/login")).Headers.Location!.ToString());

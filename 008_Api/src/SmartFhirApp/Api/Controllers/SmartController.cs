@@ -81,7 +81,7 @@ public class SmartController(
 
     /// <summary>Return a curated dashboard payload for the patient bound to the supplied session.</summary>
     [HttpGet("dashboard")]
-    public async Task<IActionResult> Dashboard([FromQuery] string session)
+    public async Task<IActionResult> Dashboard([FromQuery] string? session)
     {
         // A missing session and an expired token both return 401, so the client is told to
         // relaunch rather than retry.

@@ -24,7 +24,7 @@ public class CDSRuleEngine : ICDSRuleEngine
         }
 
         // A missing clinical status counts as active.
-        if (conditions.Any(c => c.Display.Contains("Diabetes", StringComparison.OrdinalIgnoreCase) && (string.IsNullOrEmpty(c.ClinicalStatus) || c.ClinicalStatus.Contains("active", StringComparison.OrdinalIgnoreCase))))
+        if (conditions.Any(c => c.Display.Contains("Diabetes", StringComparison.OrdinalIgnoreCase) && (string.IsNullOrEmpty(c.ClinicalStatus) || string.Equals(c.ClinicalStatus, "active", StringComparison.OrdinalIgnoreCase))))
         {
             result.Score += 20;
             result.Recommendations.Add("Active diabetes diagnosis on record.");
