@@ -61,7 +61,7 @@ public class CdsApiTests : IAsyncLifetime
     public async Task Dashboard_reads_every_page_of_a_search()
     {
         using var fhir = _fhir.CreateFhirClient();
-        var id = (await (await fhir.PostAsJsonAsync("Patient", new { birthDate = "1990-01-01" })).Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetString();
+        var id = await PostAsync(fhir, "Patient", new { birthDate = "1990-01-01" });
         var subject = new { reference = "Patient/" + id };
         for (var i = 0; i < 21; i++)
             await fhir.PostAsJsonAsync("Observation", new { subject, code = new { text = "Heart Rate" }, valueQuantity = new { value = 70 } });
@@ -77,7 +77,7 @@ public class CdsApiTests : IAsyncLifetime
     public async Task Blood_pressure_reads_systolic_first_whatever_the_stored_order()
     {
         using var fhir = _fhir.CreateFhirClient();
-        var id = (await (await fhir.PostAsJsonAsync("Patient", new { birthDate = "1950-01-01" })).Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetString();
+        var id = await PostAsync(fhir, "Patient", new { birthDate = "1950-01-01" });
         static object Component(string code, int value) => new { code = new { coding = new[] { new { system = "http://loinc.org", code } } }, valueQuantity = new { value } };
         await fhir.PostAsJsonAsync("Observation", new { subject = new { reference = "Patient/" + id }, code = new { text = "Blood Pressure" }, component = new[] { Component("8462-4", 95), Component("8480-6", 170) } });
 
@@ -126,8 +126,7 @@ public class CdsApiTests : IAsyncLifetime
     private async Task<string> CreatePatientAsync(string family, string allergy, string medication, int systolic, decimal hba1c)
     {
         using var fhir = _fhir.CreateFhirClient();
-        async Task<string> Post(string type, object resource) =>
-            (await (await fhir.PostAsJsonAsync(type, resource)).Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetString()!;
+        Task<string> Post(string type, object resource) => PostAsync(fhir, type, resource);
 
         var id = await Post("Patient", new { name = new[] { new { given = new[] { "Test" }, family } }, gender = "male", birthDate = "1950-01-01" });
         var subject = new { reference = "Patient/" + id };
@@ -140,4 +139,8 @@ public class CdsApiTests : IAsyncLifetime
         await Post("ServiceRequest", new { subject, code = new { text = "Request for " + family } });
         return id;
     }
+
+    // Stores a resource on the stand-in; returns the id it was given
+    private static async Task<string> PostAsync(HttpClient fhir, string type, object resource) =>
+        (await (await fhir.PostAsJsonAsync(type, resource)).Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetString()!;
 }
