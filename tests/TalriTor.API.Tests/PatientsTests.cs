@@ -43,6 +43,7 @@ public class PatientsTests(Api api)
         Assert.Equal(HttpStatusCode.Created, response.StatusCode);
         var id = (await Json(response)).GetProperty("id").GetString();
         Assert.Equal("Created", (await Json(await Client().GetAsync($"/api/Patients/{id}"))).GetProperty("familyName").GetString());
+        Assert.False((await Json(await Client().GetAsync($"/api/Patients/{id}"))).GetProperty("isDelete").GetBoolean());
         Assert.Equal(HttpStatusCode.NotFound, (await Client().GetAsync($"/api/Patients/{Guid.NewGuid()}")).StatusCode);
     }
 
@@ -82,14 +83,18 @@ public class PatientsTests(Api api)
 
     // The user's own token goes first, and the record server refuses it: the push retries with the server's token.
     [Fact]
-    public async Task Pushes_a_patient_to_the_record_server_but_not_one_of_another_organization()
+    public async Task Pushes_a_patient_to_the_record_server_and_keeps_it_from_other_organizations()
     {
         var family = Guid.NewGuid().ToString();
         var (id, medplumId) = await PushedPatient(family);
 
         Assert.Contains(family, await _fhir.GetStringAsync($"Patient/{medplumId}"));
         Assert.Equal(medplumId, (await Json(await Client().GetAsync($"/api/Patients/{id}"))).GetProperty("medplumId").GetString());
-        Assert.Equal(HttpStatusCode.NotFound, (await Client("clinician", Guid.NewGuid().ToString()).PostAsync($"/api/Patients/{id}/push-to-medplum", null)).StatusCode);
+        var stranger = Client("clinician", Guid.NewGuid().ToString());
+        Assert.Equal(HttpStatusCode.NotFound, (await stranger.PostAsync($"/api/Patients/{id}/push-to-medplum", null)).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await stranger.GetAsync($"/api/Patients/{id}")).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await stranger.PutAsJsonAsync($"/api/Patients/{id}", new { familyName = "X" })).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await stranger.DeleteAsync($"/api/Patients/{id}")).StatusCode);
     }
 
     [Fact]

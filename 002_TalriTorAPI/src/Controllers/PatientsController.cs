@@ -37,7 +37,8 @@ public class PatientsController : ControllerBase
     [HttpGet("{id}")]
     public async Task<IActionResult> GetById(string id)
     {
-        var patient = await PatientService.GetByIdAsync(id);
+        var (_, role) = await UserOrgAndRole();
+        var patient = await PatientService.GetByIdAndVerifyAccessAsync(id, role == "superuser");
         if (patient is null) return NotFound();
         return Ok(patient);
     }
@@ -59,6 +60,8 @@ public class PatientsController : ControllerBase
     [HttpPut("{id}")]
     public async Task<IActionResult> Update(string id, [FromBody] UpdatePatientRequestDto request)
     {
+        var (_, role) = await UserOrgAndRole();
+        if (await PatientService.GetByIdAndVerifyAccessAsync(id, role is "superuser" or "admin") is null) return NotFound();
         var patient = await PatientService.UpdateAsync(id, request);
         return patient is null ? NotFound() : Ok(patient);
     }
@@ -66,6 +69,8 @@ public class PatientsController : ControllerBase
     [HttpDelete("{id}")]
     public async Task<IActionResult> Delete(string id)
     {
+        var (_, role) = await UserOrgAndRole();
+        if (await PatientService.GetByIdAndVerifyAccessAsync(id, role is "superuser" or "admin") is null) return NotFound();
         return await PatientService.DeleteAsync(id) ? NoContent() : NotFound();
     }
 

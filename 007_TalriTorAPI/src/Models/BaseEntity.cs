@@ -27,11 +27,7 @@ public class BaseEntity
 
     public DateTime? DeletedDate { get; set; }
 
-    /// <summary>
-    /// This starts true for every new entity, unlike IsActive, so nothing shown here ties it to
-    /// DeletedDate or DeletedBy.
-    /// </summary>
-    public bool IsDelete { get; set; } = true;
+    public bool IsDelete { get; set; } = false;
 
     [StringLength(100)]
     public string VersionId { get; set; } = string.Empty;
