@@ -13,11 +13,13 @@ public partial class CdsController : ControllerBase
     private readonly DtoMapper _mapper = new();
 
     /// <summary>
-    /// Total is the count of the filtered list, so it always equals the number of alerts returned.
+    /// Admin only. Total is the count of the filtered list, so it always equals the number of alerts returned.
     /// </summary>
     [HttpGet("/api/cdsalerts")]
     public async Task<IActionResult> GetAllAcrossPatients([FromQuery] string? search)
     {
+        if (!(User.FindFirst("isAdmin")?.Value is "1" or "true" || User.IsInRole("admin")))
+            return StatusCode(403);
         var alerts = await SearchFilter.ApplyFilter(_db.CdsAlerts.AsNoTracking(), search).OrderByDescending(a => a.GeneratedDate).ToListAsync();
         return Ok(new { data = _mapper.MapCdsAlerts(alerts), total = alerts.Count });
     }

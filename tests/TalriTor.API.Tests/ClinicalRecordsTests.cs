@@ -47,8 +47,8 @@ public class ClinicalRecordsTests(Api api)
         Assert.Contains(substance, await Text(client, $"/api/patients/{patient}/allergies/{id}"));
 
         var updated = await client.PutAsJsonAsync($"/api/patients/{patient}/allergies/{id}",
-            new { clinicalStatus = "inactive", verificationStatus = "confirmed", type = "allergy", patientId = patient, substance = "Latex" });
-        Assert.Equal("Latex", (await Json(updated)).GetProperty("substance").GetString());
+            new { clinicalStatus = "inactive", verificationStatus = "confirmed", type = "allergy", substance = "Latex" });
+        Assert.Equal(("Latex", patient), ((await Json(updated)).GetProperty("substance").GetString(), (await Json(updated)).GetProperty("patientId").GetString()));
         Assert.Equal("Latex", (await Json(await client.GetAsync($"/api/allergies/{id}"))).GetProperty("substance").GetString());
 
         Assert.Equal(HttpStatusCode.NoContent, (await client.DeleteAsync($"/api/patients/{patient}/allergies/{id}")).StatusCode);
@@ -92,8 +92,9 @@ public class ClinicalRecordsTests(Api api)
             (await fhir.PostAsJsonAsync(type, new { resourceType = type, status = "final", code = new { coding = new[] { new { code } } } })).EnsureSuccessStatusCode();
         var client = Client();
 
+        Assert.Equal(HttpStatusCode.Forbidden, (await api.CreateClient().WithToken(Auth.DevToken()).PostAsync($"/api/patients/{NewPatient()}/conditions/sync-from-medplum", null)).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await client.PostAsync($"/api/patients/{NewPatient()}/conditions/sync-from-medplum", null)).StatusCode);
-        Assert.Equal(HttpStatusCode.OK, (await client.PostAsync("/sync-from-medplum", null)).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await client.PostAsync("/api/observations/sync-from-medplum", null)).StatusCode);
 
         using var scope = api.Services.CreateScope();
         var db = scope.ServiceProvider.GetRequiredService<ApplicationDbContext>();
@@ -224,6 +225,22 @@ public class ClinicalRecordsTests(Api api)
         Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"/api/patients/{other}/servicerequests/{request}")).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await client.DeleteAsync($"/api/patients/{other}/servicerequests/{request}")).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await client.GetAsync($"/api/patients/{owner}/servicerequests/{request}")).StatusCode);
+
+        var records = new Dictionary<string, object>
+        {
+            ["allergies"] = new { clinicalStatus = "active", verificationStatus = "confirmed", type = "allergy", substance = "Egg" },
+            ["conditions"] = new { conditionCode = "I10", clinicalStatusCode = "active" },
+            ["encounters"] = new { encounterType = "ambulatory", encounterDate = "2024-03-04T10:00:00Z", status = "planned" },
+            ["medications"] = new { status = "active", intent = "order", medicationCode = "860975" },
+        };
+        foreach (var (type, body) in records)
+        {
+            var id = (await Json(await client.PostAsJsonAsync($"/api/patients/{owner}/{type}", body))).GetProperty("id").GetString();
+            Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"/api/patients/{other}/{type}/{id}")).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, (await client.PutAsJsonAsync($"/api/patients/{other}/{type}/{id}", body)).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, (await client.DeleteAsync($"/api/patients/{other}/{type}/{id}")).StatusCode);
+            Assert.Contains(owner, await Text(client, $"/api/patients/{owner}/{type}/{id}"));
+        }
     }
 
     [Theory]

@@ -78,8 +78,10 @@ public class DecisionSupportTests(Api api)
         Assert.Equal(HttpStatusCode.Created, created.StatusCode);
         var id = (await created.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetInt32();
 
-        var found = await client.GetFromJsonAsync<JsonElement>($"/api/cdsalerts?search={summary.ToUpper()}");
+        var admin = api.CreateClient().WithToken(Auth.DevToken(claims: new() { ["isAdmin"] = "true" }));
+        var found = await admin.GetFromJsonAsync<JsonElement>($"/api/cdsalerts?search={summary.ToUpper()}");
         Assert.Equal(id, found.GetProperty("data").EnumerateArray().Single().GetProperty("id").GetInt32());
+        Assert.Equal(HttpStatusCode.Forbidden, (await client.GetAsync("/api/cdsalerts")).StatusCode);
 
         var updated = await client.PutAsJsonAsync($"/api/Cds/{patientId}/alerts/{id}",
             new { ruleId = "manual", severity = "critical", summary, recommendation = "Check now." });
@@ -187,6 +189,9 @@ public class DecisionSupportTests(Api api)
         var id = (await created.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetString();
         Assert.Contains((await client.GetFromJsonAsync<JsonElement>("/api/careplans")).EnumerateArray(), p => p.GetProperty("id").GetString() == id);
 
+        var other = $"/api/patients/{Guid.NewGuid()}/careplans/{id}";
+        Assert.Equal(HttpStatusCode.NotFound, (await client.PutAsJsonAsync(other, new { status = "active", intent = "plan" })).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await client.DeleteAsync(other)).StatusCode);
         var updated = await client.PutAsJsonAsync($"{url}/{id}", new { status = "active", intent = "plan" });
         Assert.Equal("active", (await updated.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("status").GetString());
         Assert.Equal(HttpStatusCode.NoContent, (await client.DeleteAsync($"{url}/{id}")).StatusCode);

@@ -109,10 +109,10 @@ namespace TalriTor.API.Controllers
         [HttpPut("api/patients/{patientId}/allergies/{id}")]
         public async Task<IActionResult> Update(string patientId, string id, [FromBody] AllergyRequestDto request)
         {
-            var entity = await _context.AllergyIntolerance.FirstOrDefaultAsync(a => a.Id == id);
+            var entity = await _context.AllergyIntolerance.FirstOrDefaultAsync(a => a.Id == id && a.PatientId == patientId);
             if (entity == null) return NotFound();
 
-            entity.PatientId = request.PatientId;
+            entity.PatientId = patientId;
             entity.Substance = request.Substance;
             entity.ClinicalStatus = request.ClinicalStatus;
             entity.VerificationStatus = request.VerificationStatus;
@@ -140,7 +140,7 @@ namespace TalriTor.API.Controllers
         [HttpDelete("api/patients/{patientId}/allergies/{id}")]
         public async Task<IActionResult> Delete(string patientId, string id)
         {
-            var entity = await _context.AllergyIntolerance.FirstOrDefaultAsync(a => a.Id == id);
+            var entity = await _context.AllergyIntolerance.FirstOrDefaultAsync(a => a.Id == id && a.PatientId == patientId);
             if (entity == null) return NotFound();
 
             _context.AllergyIntolerance.Remove(entity);

@@ -82,7 +82,7 @@ namespace TalriTor.API.Controllers
         [HttpPut("api/patients/{patientId}/careplans/{id}")]
         public async Task<IActionResult> Update(string patientId, string id, [FromBody] CarePlanDto dto)
         {
-            var entity = await _context.CarePlan.FirstOrDefaultAsync(cp => cp.Id == id);
+            var entity = await _context.CarePlan.FirstOrDefaultAsync(cp => cp.Id == id && cp.SubjectPatientId == patientId);
             if (entity == null) return NotFound();
 
             entity.Status = dto.Status ?? entity.Status;
@@ -101,7 +101,7 @@ namespace TalriTor.API.Controllers
         [HttpDelete("api/patients/{patientId}/careplans/{id}")]
         public async Task<IActionResult> Delete(string patientId, string id)
         {
-            var entity = await _context.CarePlan.FirstOrDefaultAsync(cp => cp.Id == id);
+            var entity = await _context.CarePlan.FirstOrDefaultAsync(cp => cp.Id == id && cp.SubjectPatientId == patientId);
             if (entity == null) return NotFound();
 
             _context.CarePlan.Remove(entity);

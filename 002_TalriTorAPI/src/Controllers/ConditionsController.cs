@@ -43,7 +43,7 @@ public partial class ConditionsController : ControllerBase
         if (!await HasPatientAccess(patientId))
             return StatusCode(403);
         var condition = await ConditionService.GetConditionByIdAsync(id);
-        if (condition == null) return NotFound();
+        if (condition == null || condition.PatientId != patientId) return NotFound();
         return Ok(condition);
     }
 
@@ -67,6 +67,7 @@ public partial class ConditionsController : ControllerBase
     {
         if (!await HasPatientAccess(patientId))
             return StatusCode(403);
+        if ((await ConditionService.GetConditionByIdAsync(id))?.PatientId != patientId) return NotFound();
         var condition = await ConditionService.UpdateConditionAsync(id, request);
         if (condition == null) return NotFound();
         return Ok(condition);
@@ -80,17 +81,20 @@ public partial class ConditionsController : ControllerBase
     {
         if (!await HasPatientAccess(patientId))
             return StatusCode(403);
+        if ((await ConditionService.GetConditionByIdAsync(id))?.PatientId != patientId) return NotFound();
         var deleted = await ConditionService.DeleteConditionAsync(id);
         if (!deleted) return NotFound();
         return NoContent();
     }
 
     /// <summary>
-    /// Pull Medplum conditions into PostgreSQL
+    /// Pull Medplum conditions into PostgreSQL. Admin only.
     /// </summary>
     [HttpPost("sync-from-medplum")]
     public async Task<IActionResult> SyncFromMedplum()
     {
+        if (!(User.FindFirst("isAdmin")?.Value is "1" or "true" || User.IsInRole("admin")))
+            return StatusCode(403);
         var results = await ConditionService.SyncFromMedplumAsync();
         return Ok(results);
     }

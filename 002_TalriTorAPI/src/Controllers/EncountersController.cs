@@ -41,7 +41,7 @@ public partial class EncountersController : ControllerBase
         if (!await HasPatientAccess(patientId))
             return StatusCode(403);
         var encounter = await EncounterService.GetEncounterByIdAsync(id);
-        if (encounter == null) return NotFound();
+        if (encounter == null || encounter.PatientId != patientId) return NotFound();
         return Ok(encounter);
     }
 
@@ -65,6 +65,7 @@ public partial class EncountersController : ControllerBase
     {
         if (!await HasPatientAccess(patientId))
             return StatusCode(403);
+        if ((await EncounterService.GetEncounterByIdAsync(id))?.PatientId != patientId) return NotFound();
         var encounter = await EncounterService.UpdateEncounterAsync(id, request);
         if (encounter == null) return NotFound();
         return Ok(encounter);
@@ -78,6 +79,7 @@ public partial class EncountersController : ControllerBase
     {
         if (!await HasPatientAccess(patientId))
             return StatusCode(403);
+        if ((await EncounterService.GetEncounterByIdAsync(id))?.PatientId != patientId) return NotFound();
         var deleted = await EncounterService.DeleteEncounterAsync(id);
         if (!deleted) return NotFound();
         return NoContent();

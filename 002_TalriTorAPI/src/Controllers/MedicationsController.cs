@@ -42,7 +42,7 @@ public partial class MedicationsController : ControllerBase
         if (!await HasPatientAccess(patientId))
             return StatusCode(403);
         var med = await MedicationService.GetMedicationByIdAsync(id);
-        if (med == null) return NotFound();
+        if (med == null || med.PatientId != patientId) return NotFound();
         return Ok(med);
     }
 
@@ -66,6 +66,7 @@ public partial class MedicationsController : ControllerBase
     {
         if (!await HasPatientAccess(patientId))
             return StatusCode(403);
+        if ((await MedicationService.GetMedicationByIdAsync(id))?.PatientId != patientId) return NotFound();
         var med = await MedicationService.UpdateMedicationAsync(id, request);
         if (med == null) return NotFound();
         return Ok(med);
@@ -79,6 +80,7 @@ public partial class MedicationsController : ControllerBase
     {
         if (!await HasPatientAccess(patientId))
             return StatusCode(403);
+        if ((await MedicationService.GetMedicationByIdAsync(id))?.PatientId != patientId) return NotFound();
         var deleted = await MedicationService.DeleteMedicationAsync(id);
         if (!deleted) return NotFound();
         return NoContent();

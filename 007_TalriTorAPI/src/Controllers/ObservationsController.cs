@@ -93,7 +93,7 @@ namespace TalriTor.API.Controllers
             // Ensure the request is linked to the correct patient
             request.PatientId = patientId;
 
-            var observation = await _db.Observation.FirstOrDefaultAsync(x => x.Id == id);
+            var observation = await _db.Observation.FirstOrDefaultAsync(x => x.Id == id && x.PatientId == patientId);
             if (observation == null) return NotFound();
 
             // Update the observation properties using the request DTO
@@ -123,7 +123,7 @@ namespace TalriTor.API.Controllers
         [HttpDelete("api/patients/{patientId}/observations/{id}")]
         public async Task<IActionResult> Delete(string patientId, string id)
         {
-            var observation = await _db.Observation.FirstOrDefaultAsync(x => x.Id == id);
+            var observation = await _db.Observation.FirstOrDefaultAsync(x => x.Id == id && x.PatientId == patientId);
             if (observation == null) return NotFound();
 
             _db.Observation.Remove(observation);
@@ -131,20 +131,22 @@ namespace TalriTor.API.Controllers
             return NoContent();
         }
 
-        [HttpPost("sync-from-medplum")]
+        [HttpPost("api/observations/sync-from-medplum")]
         public async Task<IActionResult> SyncFromMedplum()
         {
             var observations = await _medplumFhirService.PullAllObservationsFromMedplumAsync();
+            var imported = 0;
             foreach (var observation in observations)
             {
                 var exists = await _db.Observation.AnyAsync(x => x.MedplumId == observation.MedplumId);
                 if (!exists)
                 {
                     _db.Observation.Add(observation);
+                    imported++;
                 }
             }
             await _db.SaveChangesAsync();
-            return Ok(new { imported = observations.Count });
+            return Ok(new { imported });
         }
     }
 }
