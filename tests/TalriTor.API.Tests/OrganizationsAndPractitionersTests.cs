@@ -96,6 +96,7 @@ public class OrganizationsAndPractitionersTests(Api api)
         await fhir.PostAsJsonAsync("Organization", new { resourceType = "Organization", name = bare });
 
         var result = await Send(HttpMethod.Post, "/api/Organizations/sync-from-medplum", null, HttpStatusCode.OK);
+        await Send(HttpMethod.Post, "/api/Organizations/sync-from-medplum", null, HttpStatusCode.OK);
 
         Assert.True(result.GetProperty("imported").GetInt32() >= 2);
         var organizations = await ListAsync("/api/Organizations");

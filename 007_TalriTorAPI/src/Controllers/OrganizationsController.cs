@@ -102,12 +102,15 @@ namespace TalriTor.API.Controllers
         public async Task<IActionResult> SyncFromMedplum()
         {
             var organizations = await _medplumFhirService.PullAllOrganizationsFromMedplumAsync();
+            var imported = 0;
             foreach (var organization in organizations)
             {
+                if (await _context.Organization.AnyAsync(x => x.MedplumId == organization.MedplumId)) continue;
                 _context.Organization.Add(organization);
+                imported++;
             }
             await _context.SaveChangesAsync();
-            return Ok(new { imported = organizations.Count });
+            return Ok(new { imported });
         }
     }
 }

@@ -22,10 +22,7 @@ public class Observation : BaseEntity
     public string? Code { get; set; }
     public string? Display { get; set; }
     public double? Value { get; set; }
-    /// <summary>
-    /// Held as a double, so a textual unit such as a UCUM code cannot be stored here.
-    /// </summary>
-    public double? Unit { get; set; }
+    public string? Unit { get; set; }
     public string? ValueUnit { get; set; }
     public DateTimeOffset? EffectiveDate { get; set; }
 

@@ -14,7 +14,7 @@ public class RiskAssessment : BaseEntity
     /// </summary>
     /// <example>final</example>
     [Required]
-    [RegularExpression("registered|preliminary|final|amended|corrected")]
+    [RegularExpression("registered|preliminary|final|amended|corrected|cancelled|entered-in-error|unknown")]
     public string Status { get; set; } = string.Empty;
 
     // Actual clinical foreign key

@@ -41,7 +41,7 @@ public class ServiceRequest : BaseEntity
     /// Comparator for quantity value
     /// </summary>
     /// <example>"<"</example>
-    [RegularExpression("<|<=|>|>=|ad")]
+    [RegularExpression("<=|<|>=|>|ad")]
     public string? QuantityComparator { get; set; }
 
     /// <summary>
