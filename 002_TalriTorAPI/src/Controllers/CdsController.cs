@@ -2,6 +2,7 @@ using Microsoft.AspNetCore.Mvc;
 using TalriTor.API.Data;
 using Microsoft.AspNetCore.Authorization;
 using TalriTor.API.Services;
+using static TalriTor.API.Services.PatientAccess;
 using Microsoft.EntityFrameworkCore;
 using System.Text.Json;
 using TalriTor.API.DTOs;
@@ -18,6 +19,8 @@ namespace TalriTor.API.Controllers
         [HttpPost("{patientId}/evaluate")]
         public async Task<IActionResult> Evaluate(string patientId)
         {
+            if (!await HasPatientAccess(patientId))
+                return StatusCode(403);
             var reverseProxyUrl = "http://cds-proxy.example";
             var engine = new CdsEngine(patientId, reverseProxyUrl);
 
@@ -32,6 +35,8 @@ namespace TalriTor.API.Controllers
         [HttpGet("/api/cdsalerts")]
         public async Task<IActionResult> GetAllAcrossPatients([FromQuery] string? search)
         {
+            if (!(User.FindFirst("isAdmin")?.Value is "1" or "true" || User.IsInRole("admin")))
+                return StatusCode(403);
             var q = _context.CdsAlert.AsQueryable();
 
             if (!string.IsNullOrWhiteSpace(search))
