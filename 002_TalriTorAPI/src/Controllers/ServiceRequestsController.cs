@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using TalriTor.API.DTOs;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using TalriTor.API.Services;
 
@@ -7,6 +8,7 @@ namespace TalriTor.API.Controllers
 {
 
     [ApiController]
+    [Authorize]
     public class ServiceRequestsController : ControllerBase
     {
         // =====================================================
