@@ -1,5 +1,6 @@
 using TalriTor.API.DTOs;
 using TalriTor.API.Services;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 
 namespace TalriTor.API.Controllers
@@ -9,6 +10,7 @@ namespace TalriTor.API.Controllers
     public class UsersController : ControllerBase
     {
         [HttpGet]
+        [Authorize]
         public async Task<IActionResult> GetAll()
         {
             var users = await MockDataStore.GetAllAppUsersAsync();
@@ -16,6 +18,7 @@ namespace TalriTor.API.Controllers
         }
 
         [HttpGet("{id:int}")]
+        [Authorize]
         public async Task<IActionResult> GetById(int id)
         {
             var user = await MockDataStore.GetAppUserByIdAsync(id);
