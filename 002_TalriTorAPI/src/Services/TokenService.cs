@@ -9,6 +9,13 @@ namespace TalriTor.API.Services
 {
     public class TokenService : ITokenService
     {
+        private readonly IConfiguration _config;
+
+        public TokenService(IConfiguration config)
+        {
+            _config = config;
+        }
+
         public string GenerateAccessToken(string clinicianName, string patientId, out int expiresInSeconds)
         {
             // Must stay equal to the one-hour expiry set on the token below; changing one without
@@ -21,12 +28,12 @@ namespace TalriTor.API.Services
             };
 
             // HMAC-SHA256 signing needs a key of at least 32 bytes; validation must use the same
-            // key, issuer and audience.
-            var key = new SymmetricSecurityKey(Encoding.UTF8.GetBytes("REPLACE_WITH_SIGNING_KEY_OF_AT_LEAST_32_BYTES"));
+            // key, issuer and audience. A missing JWT_KEY throws here.
+            var key = new SymmetricSecurityKey(Encoding.UTF8.GetBytes(_config["JWT_KEY"]!));
             var creds = new SigningCredentials(key, SecurityAlgorithms.HmacSha256);
             var tokenDescriptor = new JwtSecurityToken(
-                issuer: "TalriTor",
-                audience: "TalriTorClient",
+                issuer: _config["JWT_ISSUER"],
+                audience: _config["JWT_AUDIENCE"],
                 claims: claims,
                 expires: DateTime.UtcNow.AddHours(1),
                 signingCredentials: creds
