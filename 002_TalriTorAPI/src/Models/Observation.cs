@@ -35,10 +35,10 @@ namespace TalriTor.API.Models
         public string? Display { get; set; }
 
         /// <summary>
-        /// Value and Unit are both doubles, so only numeric units can be stored.
+        /// Value is a double; Unit holds the unit text, such as a UCUM code.
         /// </summary>
         public double? Value { get; set; }
-        public double? Unit { get; set; }
+        public string? Unit { get; set; }
 
         public DateTimeOffset? EffectiveDate { get; set; }
         
