@@ -15,7 +15,7 @@ namespace TalriTor.API.Models
         /// FHIR RiskAssessment.status (registered | preliminary | final | amended | corrected | cancelled | entered-in-error | unknown).
         /// </summary>
         [Required]
-        [RegularExpression("registered|preliminary|final|amended|corrected")]
+        [RegularExpression("registered|preliminary|final|amended|corrected|cancelled|entered-in-error|unknown")]
         public string Status { get; set; } = "registered";
 
         /// FHIR RiskAssessment.subject — required to associate the assessment with a Patient
