@@ -81,7 +81,8 @@ namespace TalriTor.API.Services
                 var fhirResponse = await _fhir.CreateCarePlanAsync(JsonSerializer.Serialize(carePlanJson));
                 Console.WriteLine($"[CarePlan→FHIR] Sent CarePlan/{cp.Id} to FHIR server. Response length: {fhirResponse?.Length ?? 0}");
 
-                // Best-effort: update local CarePlan with FHIR id for traceability
+                // Best-effort: note the FHIR id of the local CarePlan for traceability
+                var serverCarePlanId = cp.Id;
                 try
                 {
                     if (!string.IsNullOrWhiteSpace(fhirResponse))
@@ -92,12 +93,10 @@ namespace TalriTor.API.Services
                             var fhirId = idProp.GetString();
                             if (!string.IsNullOrWhiteSpace(fhirId))
                             {
-                                // Overwrites the key of an already saved entity with the server
-                                // id; if that save fails, the warning is logged and the local id
-                                // is kept.
-                                cp.Id = fhirId;
-                                await _db.SaveChangesAsync();
-                                Console.WriteLine($"[CarePlan→FHIR] Updated local CarePlan with FHIR id: {fhirId}");
+                                // The saved entity keeps its local key, which a tracked entity
+                                // cannot change; the server id is used for the lookup below.
+                                serverCarePlanId = fhirId;
+                                Console.WriteLine($"[CarePlan→FHIR] Local CarePlan/{cp.Id} has FHIR id: {fhirId}");
                             }
                         }
                     }
@@ -108,7 +107,7 @@ namespace TalriTor.API.Services
                 }
 
                 // Retrieve from server by ID (demonstrates FHIR server lookup)
-                var cpFromServer = await _fhir.QueryCarePlanByIdAsync(cp.Id);
+                var cpFromServer = await _fhir.QueryCarePlanByIdAsync(serverCarePlanId);
                 if (!string.IsNullOrWhiteSpace(cpFromServer))
                 {
                     var serverJson = JsonSerializer.Deserialize<JsonDocument>(cpFromServer);
@@ -126,7 +125,7 @@ namespace TalriTor.API.Services
                 Console.WriteLine($"[CarePlan→FHIR ERROR] Failed to send CarePlan to FHIR server: {ex.Message}");
             }
 
-            // The returned CarePlanId is the FHIR id only when the remap succeeded.
+            // The returned CarePlanId is the local id, the key of the saved row.
             return new CarePlanResultDto
             {
                 CarePlanId = cp.Id,
