@@ -87,7 +87,7 @@ namespace TalriTor.API.Services
                 {
                     if (!string.IsNullOrWhiteSpace(fhirResponse))
                     {
-                        var doc = JsonDocument.Parse(fhirResponse);
+                        using var doc = JsonDocument.Parse(fhirResponse);
                         if (doc.RootElement.TryGetProperty("id", out var idProp))
                         {
                             var fhirId = idProp.GetString();
