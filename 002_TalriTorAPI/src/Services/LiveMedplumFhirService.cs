@@ -207,10 +207,9 @@ namespace TalriTor.API.Services
                 // Guid 3f2a9c1e-... gives "CIPRO-3F2A9C1E". Two Guids that share those eight
                 // digits give the same MRN.
                 string localMrn = $"CIPRO-{patient.Id.ToString("N").Substring(0, 8).ToUpper()}";
-                // ToUniversalTime can move a local midnight onto the day before. For example,
-                // 2000-05-10 00:00 at UTC+2 becomes 1999... no: it becomes 2000-05-09 22:00Z, so
-                // "2000-05-09" is sent.
-                string safeDob = patient.DateOfBirth.ToUniversalTime().ToString("yyyy-MM-dd");
+                // The birth date is a calendar date, so it is sent as stored, with no time-zone
+                // shift: 2000-05-10 00:00 gives "2000-05-10" whatever the server's zone.
+                string safeDob = patient.DateOfBirth.ToString("yyyy-MM-dd");
 
                 var medplumPayload = new
                 {
