@@ -133,15 +133,15 @@ namespace TalriTor.API.Services
                 var code = codeElement.GetString();
                 if (string.IsNullOrWhiteSpace(code)) return null;
 
-                var exchangeResponse = await _httpClient.PostAsJsonAsync($"{_baseUrl}oauth2/token", new
+                var exchangeResponse = await _httpClient.PostAsync($"{_baseUrl}oauth2/token", new FormUrlEncodedContent(new Dictionary<string, string>
                 {
-                    grant_type = "authorization_code",
-                    client_id = _clientId,
-                    client_secret = _clientSecret,
-                    redirect_uri = "http://localhost:8080/auth-complete",
-                    code = code,
-                    scope = "openid profile email"
-                });
+                    ["grant_type"] = "authorization_code",
+                    ["client_id"] = _clientId,
+                    ["client_secret"] = _clientSecret,
+                    ["redirect_uri"] = "http://localhost:8080/auth-complete",
+                    ["code"] = code,
+                    ["scope"] = "openid profile email"
+                }));
 
                 if (!exchangeResponse.IsSuccessStatusCode) return null;
 
