@@ -389,7 +389,7 @@ namespace TalriTor.API.Services
                     Console.WriteLine($"Medplum rejected Practitioner payload. Status={putResponse.StatusCode}, Body={responseBody}");
                 }
             }
-            catch { }
+            catch { throw; }
         }
 
         public async Task DeletePractitionerInMedplumAsync(string medplumId)
@@ -706,7 +706,7 @@ namespace TalriTor.API.Services
                     Console.WriteLine($"Medplum rejected Condition payload. Status={response.StatusCode}, Body={medplumError}");
                 }
             }
-            catch { }
+            catch { throw; }
         }
 
         public async Task DeleteConditionInMedplumAsync(string medplumId)
@@ -928,7 +928,7 @@ namespace TalriTor.API.Services
                     Console.WriteLine($"Medplum rejected Organization payload. Status={putResponse.StatusCode}, Body={responseBody}");
                 }
             }
-            catch { }
+            catch { throw; }
         }
 
         public async Task DeleteOrganizationInMedplumAsync(string medplumId)
