@@ -465,7 +465,7 @@ namespace TalriTor.API.Services
                         pulledPatients.Add(patient);
                 }
             }
-            catch { }
+            catch { throw; }
             return pulledPatients;
         }
 
