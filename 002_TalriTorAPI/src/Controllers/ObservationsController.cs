@@ -1,6 +1,7 @@
 using TalriTor.API.DTOs;
 using TalriTor.API.Services;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.EntityFrameworkCore;
 
 namespace TalriTor.API.Controllers;
 
@@ -52,6 +53,7 @@ public class ObservationsController : ControllerBase
     [HttpDelete("api/patients/{patientId}/observations/{id}")]
     public async Task<IActionResult> Delete(string patientId, string id)
     {
+        if (!await RequestServices.Db.Observation.AnyAsync(o => o.Id == id && o.PatientId == patientId)) return NotFound();
         var removed = await ResourceService<ObservationDto>.RemoveAsync(id);
         return removed ? NoContent() : NotFound();
     }
