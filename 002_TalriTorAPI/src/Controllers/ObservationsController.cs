@@ -58,6 +58,6 @@ public class ObservationsController : ControllerBase
         return removed ? NoContent() : NotFound();
     }
 
-    [HttpPost("sync-from-medplum")]
+    [HttpPost("api/observations/sync-from-medplum")]
     public async Task<IActionResult> SyncFromMedplum() => Ok(await ResourceService<ObservationDto>.SyncFromMedplumAsync());
 }
