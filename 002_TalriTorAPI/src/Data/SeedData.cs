@@ -30,7 +30,7 @@ namespace TalriTor.API.Data
                     FamilyName = "Haddad",
                     MiddleName = "K",
                     Gender = "male",
-                    BirthDate = new DateTime(1980, 5, 4).ToUniversalTime(),
+                    BirthDate = new DateTime(1980, 5, 4, 0, 0, 0, DateTimeKind.Utc),
                     PatientJson = JsonSerializer.Serialize(new
                     {
                         name = new[]
@@ -49,7 +49,7 @@ namespace TalriTor.API.Data
                     FamilyName = "Rahman",
                     MiddleName = "M",
                     Gender = "female",
-                    BirthDate = new DateTime(1975, 3, 12).ToUniversalTime(),
+                    BirthDate = new DateTime(1975, 3, 12, 0, 0, 0, DateTimeKind.Utc),
                     PatientJson = JsonSerializer.Serialize(new
                     {
                         name = new[]
