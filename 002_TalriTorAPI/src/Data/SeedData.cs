@@ -115,7 +115,7 @@ namespace TalriTor.API.Data
                 new Observation
                 {
                     Id = "obs-bp-1001",
-                    PatientId = "pt-1001",
+                    PatientId = "pt-1002",
                     Status = "final",
                     Category = "vital-signs",
                     Code = "85354-9",
@@ -140,7 +140,7 @@ namespace TalriTor.API.Data
                 new Observation
                 {
                     Id = "obs-hba1c-1002",
-                    PatientId = "pt-1002",
+                    PatientId = "pt-1001",
                     Status = "final",
                     Category = "laboratory",
                     Code = "4548-4",
