@@ -12,15 +12,19 @@ namespace TalriTor.API.Controllers;
 [Authorize]
 public class MedicationsController : ControllerBase
 {
+    private readonly AppDbContext _db;
+
+    public MedicationsController(AppDbContext db) => _db = db;
+
     private async Task<bool> PatientExistsAsync(string patientId)
     {
-        return await AppDbContext.Instance.Patients.AnyAsync(p => p.Id.ToString() == patientId);
+        return await _db.Patients.AnyAsync(p => p.Id.ToString() == patientId);
     }
 
     [HttpGet("/api/medications")]
     public async Task<IActionResult> GetAllAcrossPatients([FromQuery] string? search)
     {
-        var meds = await AppDbContext.Instance.Medications
+        var meds = await _db.Medications
             .Include(m => m.Patient)
             .ToListAsync();
         var data = meds.Select(m => new
@@ -43,7 +47,7 @@ public class MedicationsController : ControllerBase
         if (!await PatientExistsAsync(patientId))
             return NotFound(new { message = $"Patient {patientId} not found." });
 
-        var medications = await AppDbContext.Instance.Medications
+        var medications = await _db.Medications
             .Where(m => m.PatientId.ToString() == patientId)
             .Select(m => new
             {
@@ -64,7 +68,7 @@ public class MedicationsController : ControllerBase
     [HttpGet("{id:int}")]
     public async Task<IActionResult> GetById(string patientId, int id)
     {
-        var medication = await AppDbContext.Instance.Medications
+        var medication = await _db.Medications
             .FirstOrDefaultAsync(m => m.Id == id && m.PatientId.ToString() == patientId);
 
         if (medication == null)
@@ -87,8 +91,8 @@ public class MedicationsController : ControllerBase
             PatientId = Guid.Parse(patientId)
         };
 
-        AppDbContext.Instance.Medications.Add(medication);
-        await AppDbContext.Instance.SaveChangesAsync();
+        _db.Medications.Add(medication);
+        await _db.SaveChangesAsync();
 
         return CreatedAtAction(nameof(GetById), new { patientId, id = medication.Id }, medication);
     }
@@ -96,7 +100,7 @@ public class MedicationsController : ControllerBase
     [HttpPut("{id:int}")]
     public async Task<IActionResult> Update(string patientId, int id, [FromBody] MedicationRequestDto request)
     {
-        var medication = await AppDbContext.Instance.Medications
+        var medication = await _db.Medications
             .FirstOrDefaultAsync(m => m.Id == id && m.PatientId.ToString() == patientId);
 
         if (medication == null)
@@ -109,21 +113,21 @@ public class MedicationsController : ControllerBase
         medication.EndDate = request.EndDate;
         medication.Status = request.Status;
 
-        await AppDbContext.Instance.SaveChangesAsync();
+        await _db.SaveChangesAsync();
         return Ok(medication);
     }
 
     [HttpDelete("{id:int}")]
     public async Task<IActionResult> Delete(string patientId, int id)
     {
-        var medication = await AppDbContext.Instance.Medications
+        var medication = await _db.Medications
             .FirstOrDefaultAsync(m => m.Id == id && m.PatientId.ToString() == patientId);
 
         if (medication == null)
             return NotFound(new { message = $"Medication {id} not found for patient {patientId}." });
 
-        AppDbContext.Instance.Medications.Remove(medication);
-        await AppDbContext.Instance.SaveChangesAsync();
+        _db.Medications.Remove(medication);
+        await _db.SaveChangesAsync();
         return NoContent();
     }
 }

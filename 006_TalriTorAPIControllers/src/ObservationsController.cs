@@ -12,15 +12,19 @@ namespace TalriTor.API.Controllers;
 [Authorize]
 public class ObservationsController : ControllerBase
 {
+    private readonly AppDbContext _db;
+
+    public ObservationsController(AppDbContext db) => _db = db;
+
     private async Task<bool> PatientExistsAsync(string patientId)
     {
-        return await AppDbContext.Instance.Patients.AnyAsync(p => p.Id.ToString() == patientId);
+        return await _db.Patients.AnyAsync(p => p.Id.ToString() == patientId);
     }
 
     [HttpGet("/api/observations")]
     public async Task<IActionResult> GetAllAcrossPatients([FromQuery] string? search)
     {
-        var obs = await AppDbContext.Instance.Observations
+        var obs = await _db.Observations
             .Include(o => o.Patient)
             .ToListAsync();
         var data = obs.Select(o => new
@@ -43,7 +47,7 @@ public class ObservationsController : ControllerBase
         if (!await PatientExistsAsync(patientId))
             return NotFound(new { message = $"Patient {patientId} not found." });
 
-        var observations = await AppDbContext.Instance.Observations
+        var observations = await _db.Observations
             .Where(o => o.PatientId.ToString() == patientId)
             .Select(o => new
             {
@@ -64,7 +68,7 @@ public class ObservationsController : ControllerBase
     [HttpGet("{id:int}")]
     public async Task<IActionResult> GetById(string patientId, int id)
     {
-        var observation = await AppDbContext.Instance.Observations
+        var observation = await _db.Observations
             .FirstOrDefaultAsync(o => o.Id == id && o.PatientId.ToString() == patientId);
 
         if (observation == null)
@@ -86,8 +90,8 @@ public class ObservationsController : ControllerBase
             PatientId = Guid.Parse(patientId)
         };
 
-        AppDbContext.Instance.Observations.Add(observation);
-        await AppDbContext.Instance.SaveChangesAsync();
+        _db.Observations.Add(observation);
+        await _db.SaveChangesAsync();
 
         return CreatedAtAction(nameof(GetById), new { patientId, id = observation.Id }, observation);
     }
@@ -95,7 +99,7 @@ public class ObservationsController : ControllerBase
     [HttpPut("{id:int}")]
     public async Task<IActionResult> Update(string patientId, int id, [FromBody] ObservationRequestDto request)
     {
-        var observation = await AppDbContext.Instance.Observations
+        var observation = await _db.Observations
             .FirstOrDefaultAsync(o => o.Id == id && o.PatientId.ToString() == patientId);
 
         if (observation == null)
@@ -107,21 +111,21 @@ public class ObservationsController : ControllerBase
         observation.ReferenceRange = request.ReferenceRange;
         observation.Status = request.Status;
 
-        await AppDbContext.Instance.SaveChangesAsync();
+        await _db.SaveChangesAsync();
         return Ok(observation);
     }
 
     [HttpDelete("{id:int}")]
     public async Task<IActionResult> Delete(string patientId, int id)
     {
-        var observation = await AppDbContext.Instance.Observations
+        var observation = await _db.Observations
             .FirstOrDefaultAsync(o => o.Id == id && o.PatientId.ToString() == patientId);
 
         if (observation == null)
             return NotFound(new { message = $"Observation {id} not found for patient {patientId}." });
 
-        AppDbContext.Instance.Observations.Remove(observation);
-        await AppDbContext.Instance.SaveChangesAsync();
+        _db.Observations.Remove(observation);
+        await _db.SaveChangesAsync();
         return NoContent();
     }
 }

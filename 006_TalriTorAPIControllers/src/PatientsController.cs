@@ -12,10 +12,14 @@ namespace TalriTor.API.Controllers;
 [Authorize]
 public class PatientsController : ControllerBase
 {
+    private readonly AppDbContext _db;
+
+    public PatientsController(AppDbContext db) => _db = db;
+
     [HttpGet]
     public async Task<IActionResult> GetPatients()
     {
-        var patients = await AppDbContext.Instance.Patients
+        var patients = await _db.Patients
             .Select(p => new
             {
                 p.Id,
@@ -36,7 +40,7 @@ public class PatientsController : ControllerBase
     [HttpGet("{id}")]
     public async Task<IActionResult> GetById(string id)
     {
-        var patient = await AppDbContext.Instance.Patients.FirstOrDefaultAsync(p => p.Id.ToString() == id);
+        var patient = await _db.Patients.FirstOrDefaultAsync(p => p.Id.ToString() == id);
         if (patient == null)
             return NotFound(new { message = $"Patient {id} not found." });
 
@@ -49,7 +53,7 @@ public class PatientsController : ControllerBase
         if (!Guid.TryParse(id, out var parsedId))
             return NotFound(new { message = $"Patient {id} has no chart." });
 
-        var patient = await AppDbContext.Instance.Patients
+        var patient = await _db.Patients
             .Include(p => p.Medications)
             .Include(p => p.Observations)
             .Include(p => p.RiskAssessments)
@@ -117,15 +121,15 @@ public class PatientsController : ControllerBase
             AttendingPhysician = request.AttendingPhysician
         };
 
-        AppDbContext.Instance.Patients.Add(patient);
-        await AppDbContext.Instance.SaveChangesAsync();
+        _db.Patients.Add(patient);
+        await _db.SaveChangesAsync();
         return CreatedAtAction(nameof(GetById), new { id = patient.Id }, patient);
     }
 
     [HttpPut("{id}")]
     public async Task<IActionResult> Update(string id, [FromBody] UpdatePatientRequestDto request)
     {
-        var patient = await AppDbContext.Instance.Patients.FirstOrDefaultAsync(p => p.Id.ToString() == id);
+        var patient = await _db.Patients.FirstOrDefaultAsync(p => p.Id.ToString() == id);
         if (patient == null)
             return NotFound(new { message = $"Patient {id} not found." });
 
@@ -138,19 +142,19 @@ public class PatientsController : ControllerBase
         patient.LastVisit = request.LastVisit;
         patient.AttendingPhysician = request.AttendingPhysician;
 
-        await AppDbContext.Instance.SaveChangesAsync();
+        await _db.SaveChangesAsync();
         return Ok(patient);
     }
 
     [HttpDelete("{id}")]
     public async Task<IActionResult> Delete(string id)
     {
-        var patient = await AppDbContext.Instance.Patients.FirstOrDefaultAsync(p => p.Id.ToString() == id);
+        var patient = await _db.Patients.FirstOrDefaultAsync(p => p.Id.ToString() == id);
         if (patient == null)
             return NotFound(new { message = $"Patient {id} not found." });
 
-        AppDbContext.Instance.Patients.Remove(patient);
-        await AppDbContext.Instance.SaveChangesAsync();
+        _db.Patients.Remove(patient);
+        await _db.SaveChangesAsync();
         return NoContent();
     }
 }

@@ -12,10 +12,14 @@ namespace TalriTor.API.Controllers;
 [Authorize]
 public class RiskController : ControllerBase
 {
+    private readonly AppDbContext _db;
+
+    public RiskController(AppDbContext db) => _db = db;
+
     [HttpPost("{patientId}/assess")]
     public async Task<IActionResult> Assess(string patientId, [FromBody] QuestionnaireDto questionnaire)
     {
-        var patient = await AppDbContext.Instance.Patients.FirstOrDefaultAsync(p => p.Id.ToString() == patientId);
+        var patient = await _db.Patients.FirstOrDefaultAsync(p => p.Id.ToString() == patientId);
         if (patient == null)
             return NotFound(new { message = $"Patient {patientId} not found." });
 
@@ -29,15 +33,15 @@ public class RiskController : ControllerBase
             PatientId = Guid.Parse(patientId)
         };
 
-        AppDbContext.Instance.RiskAssessments.Add(risk);
-        await AppDbContext.Instance.SaveChangesAsync();
+        _db.RiskAssessments.Add(risk);
+        await _db.SaveChangesAsync();
         return Ok(risk);
     }
 
     [HttpGet("/api/riskassessments")]
     public async Task<IActionResult> GetAllAcrossPatients([FromQuery] string? search)
     {
-        var risks = await AppDbContext.Instance.RiskAssessments
+        var risks = await _db.RiskAssessments
             .Include(r => r.Patient)
             .ToListAsync();
         var results = risks.Select(r => new

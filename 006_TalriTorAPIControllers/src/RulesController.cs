@@ -12,17 +12,21 @@ namespace TalriTor.API.Controllers;
 [Authorize]
 public class RulesController : ControllerBase
 {
+    private readonly AppDbContext _db;
+
+    public RulesController(AppDbContext db) => _db = db;
+
     [HttpGet]
     public async Task<IActionResult> GetAll()
     {
-        var rules = await AppDbContext.Instance.CdsRules.ToListAsync();
+        var rules = await _db.CdsRules.ToListAsync();
         return Ok(rules);
     }
 
     [HttpGet("{id:int}")]
     public async Task<IActionResult> GetById(int id)
     {
-        var rule = await AppDbContext.Instance.CdsRules.FirstOrDefaultAsync(r => r.Id == id);
+        var rule = await _db.CdsRules.FirstOrDefaultAsync(r => r.Id == id);
         if (rule == null)
             return NotFound(new { message = $"Rule {id} not found." });
 
@@ -41,15 +45,15 @@ public class RulesController : ControllerBase
             IsActive = request.IsActive
         };
 
-        AppDbContext.Instance.CdsRules.Add(rule);
-        await AppDbContext.Instance.SaveChangesAsync();
+        _db.CdsRules.Add(rule);
+        await _db.SaveChangesAsync();
         return CreatedAtAction(nameof(GetById), new { id = rule.Id }, rule);
     }
 
     [HttpPut("{id:int}")]
     public async Task<IActionResult> Update(int id, [FromBody] CdsRuleRequestDto request)
     {
-        var rule = await AppDbContext.Instance.CdsRules.FirstOrDefaultAsync(r => r.Id == id);
+        var rule = await _db.CdsRules.FirstOrDefaultAsync(r => r.Id == id);
         if (rule == null)
             return NotFound(new { message = $"Rule {id} not found." });
 
@@ -59,19 +63,19 @@ public class RulesController : ControllerBase
         rule.RecommendationText = request.RecommendationText;
         rule.IsActive = request.IsActive;
 
-        await AppDbContext.Instance.SaveChangesAsync();
+        await _db.SaveChangesAsync();
         return Ok(rule);
     }
 
     [HttpDelete("{id:int}")]
     public async Task<IActionResult> Delete(int id)
     {
-        var rule = await AppDbContext.Instance.CdsRules.FirstOrDefaultAsync(r => r.Id == id);
+        var rule = await _db.CdsRules.FirstOrDefaultAsync(r => r.Id == id);
         if (rule == null)
             return NotFound(new { message = $"Rule {id} not found." });
 
-        AppDbContext.Instance.CdsRules.Remove(rule);
-        await AppDbContext.Instance.SaveChangesAsync();
+        _db.CdsRules.Remove(rule);
+        await _db.SaveChangesAsync();
         return NoContent();
     }
 }
