@@ -4,6 +4,7 @@ using Microsoft.EntityFrameworkCore;
 using TalriTor.API.Data;
 using TalriTor.API.DTOs;
 using TalriTor.API.Models;
+using TalriTor.API.Services;
 
 namespace TalriTor.API.Controllers;
 
@@ -24,8 +25,7 @@ public class MedicationsController : ControllerBase
     [HttpGet("/api/medications")]
     public async Task<IActionResult> GetAllAcrossPatients([FromQuery] string? search)
     {
-        var meds = await _db.Medications
-            .Include(m => m.Patient)
+        var meds = await SearchFilter.ApplyFilter(_db.Medications.Include(m => m.Patient), search)
             .ToListAsync();
         var data = meds.Select(m => new
         {
