@@ -80,6 +80,9 @@ public class MedicationsController : ControllerBase
     [HttpPost]
     public async Task<IActionResult> Create(string patientId, [FromBody] MedicationRequestDto request)
     {
+        if (!await PatientExistsAsync(patientId))
+            return NotFound(new { message = $"Patient {patientId} not found." });
+
         var medication = new Medication
         {
             Name = request.MedicationName,
