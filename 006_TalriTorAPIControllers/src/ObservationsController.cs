@@ -80,6 +80,9 @@ public class ObservationsController : ControllerBase
     [HttpPost]
     public async Task<IActionResult> Create(string patientId, [FromBody] ObservationRequestDto request)
     {
+        if (!await PatientExistsAsync(patientId))
+            return NotFound(new { message = $"Patient {patientId} not found." });
+
         var observation = new Observation
         {
             Type = request.ObservationType,
