@@ -29,9 +29,10 @@ public class RiskController : ControllerBase
             HeartFailureRisk = questionnaire.HasSmoking ? 0.7 : 0.3,
             KidneyInjuryRisk = questionnaire.HasKidneyDisease ? 0.6 : 0.2,
             AggregateScore = (questionnaire.IsSmoker ? 5 : 0) + (questionnaire.HasDiabetes ? 5 : 0) + (questionnaire.HasKidneyDisease ? 5 : 0),
-            RiskLevel = "Low",
             PatientId = Guid.Parse(patientId)
         };
+        // Five points a yes answer: none is Low, one or two Moderate, three High, as in RiskScoringService.
+        risk.RiskLevel = risk.AggregateScore switch { 0 => "Low", <= 10 => "Moderate", _ => "High" };
 
         _db.RiskAssessments.Add(risk);
         await _db.SaveChangesAsync();
