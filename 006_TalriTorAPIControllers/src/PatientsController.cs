@@ -71,7 +71,7 @@ public class PatientsController : ControllerBase
             patient.DateOfBirth,
             patient.MedicalRecordNumber,
             patient.Status,
-            FacilityName = patient.AttendingPhysician,
+            patient.AttendingPhysician,
             Medications = patient.Medications.Select(m => new
             {
                 m.Id,
