@@ -31,7 +31,7 @@ public class RiskController : ControllerBase
             AggregateScore = (questionnaire.IsSmoker ? 5 : 0) + (questionnaire.HasDiabetes ? 5 : 0) + (questionnaire.HasKidneyDisease ? 5 : 0),
             PatientId = Guid.Parse(patientId)
         };
-        // Five points a yes answer: none is Low, one or two Moderate, three High, as in RiskScoringService.
+        // Five points a yes answer: none is Low, one or two Moderate, all three High.
         risk.RiskLevel = risk.AggregateScore switch { 0 => "Low", <= 10 => "Moderate", _ => "High" };
 
         _db.RiskAssessments.Add(risk);
