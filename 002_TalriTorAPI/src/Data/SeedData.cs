@@ -30,7 +30,7 @@ namespace TalriTor.API.Data
                     FamilyName = "Haddad",
                     MiddleName = "K",
                     Gender = "male",
-                    BirthDate = new DateTime(1980, 5, 4).ToUniversalTime(),
+                    BirthDate = new DateTime(1980, 5, 4, 0, 0, 0, DateTimeKind.Utc),
                     PatientJson = JsonSerializer.Serialize(new
                     {
                         name = new[]
@@ -49,7 +49,7 @@ namespace TalriTor.API.Data
                     FamilyName = "Rahman",
                     MiddleName = "M",
                     Gender = "female",
-                    BirthDate = new DateTime(1975, 3, 12).ToUniversalTime(),
+                    BirthDate = new DateTime(1975, 3, 12, 0, 0, 0, DateTimeKind.Utc),
                     PatientJson = JsonSerializer.Serialize(new
                     {
                         name = new[]
@@ -115,7 +115,7 @@ namespace TalriTor.API.Data
                 new Observation
                 {
                     Id = "obs-bp-1001",
-                    PatientId = "pt-1001",
+                    PatientId = "pt-1002",
                     Status = "final",
                     Category = "vital-signs",
                     Code = "85354-9",
@@ -140,7 +140,7 @@ namespace TalriTor.API.Data
                 new Observation
                 {
                     Id = "obs-hba1c-1002",
-                    PatientId = "pt-1002",
+                    PatientId = "pt-1001",
                     Status = "final",
                     Category = "laboratory",
                     Code = "4548-4",

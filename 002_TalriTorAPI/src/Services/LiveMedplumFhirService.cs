@@ -133,15 +133,15 @@ namespace TalriTor.API.Services
                 var code = codeElement.GetString();
                 if (string.IsNullOrWhiteSpace(code)) return null;
 
-                var exchangeResponse = await _httpClient.PostAsJsonAsync($"{_baseUrl}oauth2/token", new
+                var exchangeResponse = await _httpClient.PostAsync($"{_baseUrl}oauth2/token", new FormUrlEncodedContent(new Dictionary<string, string>
                 {
-                    grant_type = "authorization_code",
-                    client_id = _clientId,
-                    client_secret = _clientSecret,
-                    redirect_uri = "http://localhost:8080/auth-complete",
-                    code = code,
-                    scope = "openid profile email"
-                });
+                    ["grant_type"] = "authorization_code",
+                    ["client_id"] = _clientId,
+                    ["client_secret"] = _clientSecret,
+                    ["redirect_uri"] = "http://localhost:8080/auth-complete",
+                    ["code"] = code,
+                    ["scope"] = "openid profile email"
+                }));
 
                 if (!exchangeResponse.IsSuccessStatusCode) return null;
 
@@ -207,10 +207,9 @@ namespace TalriTor.API.Services
                 // Guid 3f2a9c1e-... gives "CIPRO-3F2A9C1E". Two Guids that share those eight
                 // digits give the same MRN.
                 string localMrn = $"CIPRO-{patient.Id.ToString("N").Substring(0, 8).ToUpper()}";
-                // ToUniversalTime can move a local midnight onto the day before. For example,
-                // 2000-05-10 00:00 at UTC+2 becomes 1999... no: it becomes 2000-05-09 22:00Z, so
-                // "2000-05-09" is sent.
-                string safeDob = patient.DateOfBirth.ToUniversalTime().ToString("yyyy-MM-dd");
+                // The birth date is a calendar date, so it is sent as stored, with no time-zone
+                // shift: 2000-05-10 00:00 gives "2000-05-10" whatever the server's zone.
+                string safeDob = patient.DateOfBirth.ToString("yyyy-MM-dd");
 
                 var medplumPayload = new
                 {
@@ -390,7 +389,7 @@ namespace TalriTor.API.Services
                     Console.WriteLine($"Medplum rejected Practitioner payload. Status={putResponse.StatusCode}, Body={responseBody}");
                 }
             }
-            catch { }
+            catch { throw; }
         }
 
         public async Task DeletePractitionerInMedplumAsync(string medplumId)
@@ -466,7 +465,7 @@ namespace TalriTor.API.Services
                         pulledPatients.Add(patient);
                 }
             }
-            catch { }
+            catch { throw; }
             return pulledPatients;
         }
 
@@ -707,7 +706,7 @@ namespace TalriTor.API.Services
                     Console.WriteLine($"Medplum rejected Condition payload. Status={response.StatusCode}, Body={medplumError}");
                 }
             }
-            catch { }
+            catch { throw; }
         }
 
         public async Task DeleteConditionInMedplumAsync(string medplumId)
@@ -929,7 +928,7 @@ namespace TalriTor.API.Services
                     Console.WriteLine($"Medplum rejected Organization payload. Status={putResponse.StatusCode}, Body={responseBody}");
                 }
             }
-            catch { }
+            catch { throw; }
         }
 
         public async Task DeleteOrganizationInMedplumAsync(string medplumId)
