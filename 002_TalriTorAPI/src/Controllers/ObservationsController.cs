@@ -35,6 +35,7 @@ public class ObservationsController : ControllerBase
     [HttpPut("api/patients/{patientId}/observations/{id}")]
     public async Task<IActionResult> Update(string patientId, string id, [FromBody] ObservationRequestDto request)
     {
+        if (!await RequestServices.Db.Observation.AnyAsync(o => o.Id == id && o.PatientId == patientId)) return NotFound();
         var dto = new ObservationDto(id,
             request.Status ?? "final",
             request.Code,
