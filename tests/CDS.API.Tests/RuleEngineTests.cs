@@ -1,4 +1,5 @@
 extern alias app;
+using System.Globalization;
 
 namespace CDS.API.Tests;
 
@@ -13,9 +14,25 @@ public class RuleEngineTests
     [InlineData("", "", "165/100", "5.4", "Hypertension Risk")]
     [InlineData("", "", "120/80", "7.2", "Metabolic Risk")]
     [InlineData("Penicillin", "Ibuprofen", "139/90", "6.9", "")]
+    [InlineData("penicillin", "AMOXICILLIN", "120/80", "5.4", "Penicillin Allergy Conflict")]
     public void Each_rule_raises_its_alert_only_when_met(string allergy, string medication, string bloodPressure, string hba1c, string alerts)
     {
         Assert.Equal(alerts, string.Join(",", Evaluate(allergy, medication, bloodPressure, hba1c).Select(a => a.Title)));
+    }
+
+    [Fact]
+    public void A_dotted_HbA1c_reads_the_same_under_a_comma_culture()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Assert.Empty(Evaluate("", "", "120/80", "6.9"));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]

@@ -36,7 +36,7 @@ namespace CDS.API.Controllers
             var response = await client.PostAsync(_settings.TokenUrl, content);
             var result = await response.Content.ReadAsStringAsync();
 
-            return Content(result, "application/json");
+            return new ContentResult { Content = result, ContentType = "application/json", StatusCode = (int)response.StatusCode };
         }
     }
 }

@@ -1,4 +1,5 @@
 using CDS.API.Models;
+using System.Globalization;
 using System.Text.Json;
 
 namespace CDS.API.Services
@@ -39,10 +40,10 @@ namespace CDS.API.Services
                     !string.IsNullOrEmpty(rule.Medication))
                 {
                     bool hasAllergy = allergies.Any(a =>
-                        a.AllergyName == rule.Allergy);
+                        string.Equals(a.AllergyName, rule.Allergy, StringComparison.OrdinalIgnoreCase));
 
                     bool hasMedication = medications.Any(m =>
-                        m.MedicationName == rule.Medication);
+                        string.Equals(m.MedicationName, rule.Medication, StringComparison.OrdinalIgnoreCase));
 
                     if (hasAllergy && hasMedication)
                     {
@@ -90,7 +91,7 @@ namespace CDS.API.Services
 
                     if (hba1c != null)
                     {
-                        var value = Convert.ToDecimal(hba1c.Value);
+                        var value = Convert.ToDecimal(hba1c.Value, CultureInfo.InvariantCulture);
 
                         if (value >= rule.HbA1c.Value)
                         {
