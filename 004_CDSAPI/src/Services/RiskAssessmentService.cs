@@ -1,3 +1,4 @@
+using System.Globalization;
 using CDS.API.Models;
 
 namespace CDS.API.Services;
@@ -51,7 +52,7 @@ public class RiskAssessmentService
         {
             var sugarLevel =
                 decimal.Parse(
-                    hba1c.Value);
+                    hba1c.Value, CultureInfo.InvariantCulture);
 
             if (sugarLevel > 7)
             {

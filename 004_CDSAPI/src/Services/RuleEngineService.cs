@@ -1,3 +1,4 @@
+using System.Globalization;
 using CDS.API.Models;
 
 namespace CDS.API.Services;
@@ -7,7 +8,8 @@ public class RuleEngineService
     public List<AlertModel> EvaluateRules(
         List<AllergyModel> allergies,
         List<MedicationModel> medications,
-        List<ObservationModel> observations)
+        List<ObservationModel> observations,
+        int age)
     {
         var alerts = new List<AlertModel>();
 
@@ -16,14 +18,14 @@ public class RuleEngineService
         var allergy =
             allergies.FirstOrDefault(
                 x =>
-                x.AllergyName ==
-                "Penicillin");
+                string.Equals(x.AllergyName,
+                "Penicillin", StringComparison.OrdinalIgnoreCase));
 
         var med =
             medications.FirstOrDefault(
                 x =>
-                x.MedicationName ==
-                "Amoxicillin");
+                string.Equals(x.MedicationName,
+                "Amoxicillin", StringComparison.OrdinalIgnoreCase));
 
         if (allergy != null && med != null)
         {
@@ -79,8 +81,8 @@ public class RuleEngineService
         var alcohol =
             medications.FirstOrDefault(
                 x =>
-                x.MedicationName ==
-                "Alcohol Consumption");
+                string.Equals(x.MedicationName,
+                "Alcohol Consumption", StringComparison.OrdinalIgnoreCase));
 
         if (
             hba1c != null &&
@@ -88,7 +90,7 @@ public class RuleEngineService
         {
             var sugarLevel =
                 decimal.Parse(
-                    hba1c.Value);
+                    hba1c.Value, CultureInfo.InvariantCulture);
 
             if (sugarLevel > 7)
             {
@@ -106,15 +108,18 @@ public class RuleEngineService
 
         // Age Rule
 
-        alerts.Add(
-            new AlertModel
-            {
-                Title =
-                    "Geriatric Monitoring Required",
+        if (age >= 65)
+        {
+            alerts.Add(
+                new AlertModel
+                {
+                    Title =
+                        "Geriatric Monitoring Required",
 
-                Severity =
-                    "Routine Alert"
-            });
+                    Severity =
+                        "Routine Alert"
+                });
+        }
 
         return alerts;
     }
