@@ -1,4 +1,5 @@
 extern alias app;
+using System.Globalization;
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json.Nodes;
@@ -119,6 +120,37 @@ public class SmartFlowTests : IAsyncLifetime
         Assert.Equal("Diabetes mellitus type 2", dashboard["conditions"]![0]!["display"]!.ToString());
     }
 
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public async Task Dashboard_reads_every_page_of_everything_and_of_each_search(bool everythingIsPaged)
+    {
+        using var fhir = _fhir.CreateFhirClient();
+        for (var i = 0; i < 100; i++)
+            (await fhir.PostAsJsonAsync("Condition", new { resourceType = "Condition", subject = new { reference = "Patient/p1" }, code = new { text = "Hypertension" } })).EnsureSuccessStatusCode();
+        var app = Client(_factory.WithWebHostBuilder(builder => builder.ConfigureTestServices(services =>
+            services.ConfigureHttpClientDefaults(http => http.AddHttpMessageHandler(() => everythingIsPaged ? new PagedEverything() : new EverythingWithoutPatient())))));
+
+        var dashboard = await DashboardAsync(app, await SignInAsync(app, (await app.GetAsync("/api/smart/login")).Headers.Location!.ToString()));
+
+        Assert.Equal(101, dashboard["conditions"]!.AsArray().Count);
+    }
+
+    [Fact]
+    public void A_decimal_value_reads_the_same_under_a_comma_culture()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Assert.Equal(37.5, FhirBundleMapper.MapObservation(JsonNode.Parse("""{"valueQuantity":{"value":37.5}}""")!.AsObject()).ValueNumeric);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+    }
+
     private static HttpClient Client(WebApplicationFactory<Program> factory) =>
         factory.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
 
@@ -145,6 +177,15 @@ public class SmartFlowTests : IAsyncLifetime
         protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
             request.RequestUri!.AbsolutePath.EndsWith("/$everything")
                 ? Task.FromResult(new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent("""{"resourceType":"Bundle","entry":[]}""") })
+                : base.SendAsync(request, cancellationToken);
+    }
+
+    /// <summary>Answers $everything with a first page that holds only the Patient; its next link is the Condition search.</summary>
+    private sealed class PagedEverything : DelegatingHandler
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
+            request.RequestUri!.AbsolutePath.EndsWith("/$everything")
+                ? Task.FromResult(new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent($$$"""{"resourceType":"Bundle","entry":[{"resource":{"resourceType":"Patient","id":"p1"}}],"link":[{"relation":"next","url":"{{{request.RequestUri.AbsoluteUri.Replace("Patient/p1/$everything", "Condition?patient=p1")}}}"}]}""") })
                 : base.SendAsync(request, cancellationToken);
     }
 }

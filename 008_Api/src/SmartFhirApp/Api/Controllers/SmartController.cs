@@ -107,7 +107,7 @@ public class SmartController(
         }
 
         // With no usable bundle, each call makes its own search, so the seven types below mean
-        // seven sequential requests.
+        // at least seven sequential requests.
         async Task<List<System.Text.Json.Nodes.JsonObject>> EntriesForType(string type)
         {
             if (hasUsableBundle)

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.Json.Nodes;
 using SmartFhirApp.Api.Models;
 
@@ -99,7 +100,7 @@ public static class FhirBundleMapper
 
         if (o["valueQuantity"] is JsonObject vq)
         {
-            if (vq["value"] != null && double.TryParse(vq["value"]!.ToString(), out var val)) dto.ValueNumeric = val;
+            if (vq["value"] != null && double.TryParse(vq["value"]!.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out var val)) dto.ValueNumeric = val;
             // Falls back to the UCUM code when there is no human-readable unit.
             dto.Unit = vq["unit"]?.ToString() ?? vq["code"]?.ToString();
             // The text is only filled when the value parsed as a number.
@@ -127,8 +128,8 @@ public static class FhirBundleMapper
                 if (dto.ValueNumeric.HasValue)
                 {
                     // A bound that does not parse is skipped rather than counted as abnormal.
-                    if (double.TryParse(low, out var lowVal) && dto.ValueNumeric < lowVal) dto.IsAbnormal = true;
-                    if (double.TryParse(high, out var highVal) && dto.ValueNumeric > highVal) dto.IsAbnormal = true;
+                    if (double.TryParse(low, NumberStyles.Float, CultureInfo.InvariantCulture, out var lowVal) && dto.ValueNumeric < lowVal) dto.IsAbnormal = true;
+                    if (double.TryParse(high, NumberStyles.Float, CultureInfo.InvariantCulture, out var highVal) && dto.ValueNumeric > highVal) dto.IsAbnormal = true;
                 }
             }
         }
@@ -179,7 +180,7 @@ public static class FhirBundleMapper
         {
             var pred = preds[0];
             dto.Prediction = CodeableConceptText(pred?["outcome"] as JsonObject);
-            if (pred?["probabilityDecimal"] != null && double.TryParse(pred["probabilityDecimal"]!.ToString(), out var prob))
+            if (pred?["probabilityDecimal"] != null && double.TryParse(pred["probabilityDecimal"]!.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out var prob))
                 dto.ProbabilityPercent = prob <= 1 ? prob * 100 : prob;
         }
         return dto;

@@ -18,7 +18,8 @@ public class FhirService : IFhirService
     public async Task<JsonNode> FetchPatientEverythingAsync(SmartSession session)
     {
         var client = CreateAuthenticatedClient(session);
-        // One $everything request returns all the patient's resources as a single Bundle.
+        // $everything returns all the patient's resources as a Bundle; the entries of the pages its
+        // next links point to are added to the first.
         var url = $"{session.FhirBaseUrl.TrimEnd('/')}/Patient/{session.PatientId}/$everything";
 
         var response = await client.GetAsync(url);
@@ -31,14 +32,14 @@ public class FhirService : IFhirService
 
         var body = await response.Content.ReadAsStringAsync();
         // Parse throws on malformed JSON. It returns null only for a literal null body.
-        return JsonNode.Parse(body) ?? new JsonObject();
+        return await WithNextPagesAsync(client, JsonNode.Parse(body) ?? new JsonObject());
     }
 
     public async Task<JsonNode> FetchResourceTypeAsync(SmartSession session, string resourceType, string patientId)
     {
         var client = CreateAuthenticatedClient(session);
-        // A Patient is read by its id. Other types ask for up to 100 per page. Only this page is
-        // read, and next links in the bundle are not followed.
+        // A Patient is read by its id. Other types ask for up to 100 per page, and the entries of
+        // the pages that next links in the bundle point to are added to the first.
         var url = resourceType == "Patient"
             ? $"{session.FhirBaseUrl.TrimEnd('/')}/Patient/{patientId}"
             : $"{session.FhirBaseUrl.TrimEnd('/')}/{resourceType}?patient={patientId}&_count=100";
@@ -55,7 +56,21 @@ public class FhirService : IFhirService
         // The read answers the Patient itself; it is handed on as the one entry of a Bundle.
         return resourceType == "Patient"
             ? new JsonObject { ["resourceType"] = "Bundle", ["entry"] = new JsonArray(new JsonObject { ["resource"] = result }) }
-            : result;
+            : await WithNextPagesAsync(client, result);
+    }
+
+    // Follows the bundle's "next" links, adding each later page's entries to the bundle's own.
+    private static async Task<JsonNode> WithNextPagesAsync(HttpClient client, JsonNode bundle)
+    {
+        var page = bundle;
+        while (page["link"] is JsonArray links
+            && links.FirstOrDefault(l => l?["relation"]?.ToString() == "next")?["url"]?.ToString() is { } next)
+        {
+            page = JsonNode.Parse(await client.GetStringAsync(next)) ?? new JsonObject();
+            foreach (var entry in page["entry"] as JsonArray ?? [])
+                (bundle["entry"] as JsonArray)?.Add(entry?.DeepClone());
+        }
+        return bundle;
     }
 
     private HttpClient CreateAuthenticatedClient(SmartSession session)
