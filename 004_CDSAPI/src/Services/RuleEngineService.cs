@@ -108,7 +108,7 @@ public class RuleEngineService
 
         // Age Rule
 
-        if (age >= 65)
+        if (age > 60)
         {
             alerts.Add(
                 new AlertModel
