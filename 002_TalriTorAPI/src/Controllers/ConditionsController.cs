@@ -67,8 +67,7 @@ public partial class ConditionsController : ControllerBase
     {
         if (!await HasPatientAccess(patientId))
             return StatusCode(403);
-        if ((await ConditionService.GetConditionByIdAsync(id))?.PatientId != patientId) return NotFound();
-        var condition = await ConditionService.UpdateConditionAsync(id, request);
+        var condition = await ConditionService.UpdateConditionAsync(patientId, id, request);
         if (condition == null) return NotFound();
         return Ok(condition);
     }
@@ -81,8 +80,7 @@ public partial class ConditionsController : ControllerBase
     {
         if (!await HasPatientAccess(patientId))
             return StatusCode(403);
-        if ((await ConditionService.GetConditionByIdAsync(id))?.PatientId != patientId) return NotFound();
-        var deleted = await ConditionService.DeleteConditionAsync(id);
+        var deleted = await ConditionService.DeleteConditionAsync(patientId, id);
         if (!deleted) return NotFound();
         return NoContent();
     }

@@ -65,8 +65,7 @@ public partial class EncountersController : ControllerBase
     {
         if (!await HasPatientAccess(patientId))
             return StatusCode(403);
-        if ((await EncounterService.GetEncounterByIdAsync(id))?.PatientId != patientId) return NotFound();
-        var encounter = await EncounterService.UpdateEncounterAsync(id, request);
+        var encounter = await EncounterService.UpdateEncounterAsync(patientId, id, request);
         if (encounter == null) return NotFound();
         return Ok(encounter);
     }
@@ -79,8 +78,7 @@ public partial class EncountersController : ControllerBase
     {
         if (!await HasPatientAccess(patientId))
             return StatusCode(403);
-        if ((await EncounterService.GetEncounterByIdAsync(id))?.PatientId != patientId) return NotFound();
-        var deleted = await EncounterService.DeleteEncounterAsync(id);
+        var deleted = await EncounterService.DeleteEncounterAsync(patientId, id);
         if (!deleted) return NotFound();
         return NoContent();
     }

@@ -66,8 +66,7 @@ public partial class MedicationsController : ControllerBase
     {
         if (!await HasPatientAccess(patientId))
             return StatusCode(403);
-        if ((await MedicationService.GetMedicationByIdAsync(id))?.PatientId != patientId) return NotFound();
-        var med = await MedicationService.UpdateMedicationAsync(id, request);
+        var med = await MedicationService.UpdateMedicationAsync(patientId, id, request);
         if (med == null) return NotFound();
         return Ok(med);
     }
@@ -80,8 +79,7 @@ public partial class MedicationsController : ControllerBase
     {
         if (!await HasPatientAccess(patientId))
             return StatusCode(403);
-        if ((await MedicationService.GetMedicationByIdAsync(id))?.PatientId != patientId) return NotFound();
-        var deleted = await MedicationService.DeleteMedicationAsync(id);
+        var deleted = await MedicationService.DeleteMedicationAsync(patientId, id);
         if (!deleted) return NotFound();
         return NoContent();
     }

@@ -45,10 +45,10 @@ namespace TalriTor.API.Services
             return condition;
         }
 
-        public static async Task<Condition?> UpdateConditionAsync(string id, ConditionRequestDto request)
+        public static async Task<Condition?> UpdateConditionAsync(string patientId, string id, ConditionRequestDto request)
         {
             var db = RequestServices.Db;
-            var condition = await db.Condition.Include(c => c.Patient).FirstOrDefaultAsync(c => c.Id == id);
+            var condition = await db.Condition.Include(c => c.Patient).FirstOrDefaultAsync(c => c.Id == id && c.PatientId == patientId);
             if (condition == null) return null;
             Apply(condition, request);
             await RequestServices.Get<IMedplumFhirService>().UpdateConditionInMedplumAsync(condition);
@@ -56,10 +56,10 @@ namespace TalriTor.API.Services
             return condition;
         }
 
-        public static async Task<bool> DeleteConditionAsync(string id)
+        public static async Task<bool> DeleteConditionAsync(string patientId, string id)
         {
             var db = RequestServices.Db;
-            var condition = await db.Condition.FirstOrDefaultAsync(c => c.Id == id);
+            var condition = await db.Condition.FirstOrDefaultAsync(c => c.Id == id && c.PatientId == patientId);
             if (condition == null) return false;
             if (condition.MedplumId != null)
                 await RequestServices.Get<IMedplumFhirService>().DeleteConditionInMedplumAsync(condition.MedplumId);

@@ -28,20 +28,20 @@ namespace TalriTor.API.Services
             return encounter;
         }
 
-        public static async Task<Encounter?> UpdateEncounterAsync(string id, EncounterRequestDto request)
+        public static async Task<Encounter?> UpdateEncounterAsync(string patientId, string id, EncounterRequestDto request)
         {
             var db = RequestServices.Db;
-            var encounter = await db.Encounter.FirstOrDefaultAsync(e => e.Id == id);
+            var encounter = await db.Encounter.FirstOrDefaultAsync(e => e.Id == id && e.PatientId == patientId);
             if (encounter == null) return null;
             Apply(encounter, request);
             await db.SaveChangesAsync();
             return encounter;
         }
 
-        public static async Task<bool> DeleteEncounterAsync(string id)
+        public static async Task<bool> DeleteEncounterAsync(string patientId, string id)
         {
             var db = RequestServices.Db;
-            var encounter = await db.Encounter.FirstOrDefaultAsync(e => e.Id == id);
+            var encounter = await db.Encounter.FirstOrDefaultAsync(e => e.Id == id && e.PatientId == patientId);
             if (encounter == null) return false;
             db.Encounter.Remove(encounter);
             await db.SaveChangesAsync();

@@ -42,20 +42,20 @@ namespace TalriTor.API.Services
             return medication;
         }
 
-        public static async Task<MedicationRequest?> UpdateMedicationAsync(string id, MedicationRequestDto request)
+        public static async Task<MedicationRequest?> UpdateMedicationAsync(string patientId, string id, MedicationRequestDto request)
         {
             var db = RequestServices.Db;
-            var medication = await db.MedicationRequest.FirstOrDefaultAsync(m => m.Id == id);
+            var medication = await db.MedicationRequest.FirstOrDefaultAsync(m => m.Id == id && m.PatientId == patientId);
             if (medication == null) return null;
             Apply(medication, request);
             await db.SaveChangesAsync();
             return medication;
         }
 
-        public static async Task<bool> DeleteMedicationAsync(string id)
+        public static async Task<bool> DeleteMedicationAsync(string patientId, string id)
         {
             var db = RequestServices.Db;
-            var medication = await db.MedicationRequest.FirstOrDefaultAsync(m => m.Id == id);
+            var medication = await db.MedicationRequest.FirstOrDefaultAsync(m => m.Id == id && m.PatientId == patientId);
             if (medication == null) return false;
             db.MedicationRequest.Remove(medication);
             await db.SaveChangesAsync();
