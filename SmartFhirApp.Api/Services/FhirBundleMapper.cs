@@ -75,7 +75,6 @@ public static class FhirBundleMapper
 
     public static MedicationSummaryDto MapMedicationRequest(JsonObject m)
     {
-        var displayName = CodeableConceptText(m["medicationCodeableConcept"] as JsonObject);
         string? dosage = null;
         if (m["dosageInstruction"] is JsonArray dos && dos.Count > 0)
         {
@@ -84,7 +83,7 @@ public static class FhirBundleMapper
         return new MedicationSummaryDto
         {
             Id = m["id"]?.ToString() ?? string.Empty,
-            Display = displayName ?? "Unknown medication",
+            Display = CodeableConceptText(m["medicationCodeableConcept"] as JsonObject) ?? "Unknown medication",
             Status = m["status"]?.ToString(),
             AuthoredOn = m["authoredOn"]?.ToString(),
             Dosage = dosage
@@ -188,13 +187,12 @@ public static class FhirBundleMapper
 
     public static CdsAlertDto MapDetectedIssue(JsonObject di)
     {
-        // An issue without a severity is reported as moderate.
-        var severity = di["severity"]?.ToString() ?? "moderate";
         return new CdsAlertDto
         {
             Id = di["id"]?.ToString() ?? string.Empty,
             Detail = di["detail"]?.ToString() ?? CodeableConceptText(di["code"] as JsonObject) ?? "Clinical decision support alert",
-            Severity = severity,
+            // An issue without a severity is reported as moderate.
+            Severity = di["severity"]?.ToString() ?? "moderate",
             Status = di["status"]?.ToString()
         };
     }
