@@ -89,7 +89,7 @@ public class CDSService
         riskScore
     );
         // Dashboard response
-        var response = new DashboardResponse
+        return new DashboardResponse
         {
             Patient = patient.Name,
 
@@ -119,7 +119,5 @@ public class CDSService
 Observations = observations,
 Encounter = encounter
         };
-
-        return response;
     }
 }
