@@ -24,7 +24,7 @@ namespace TalriTor.API.Controllers
         [HttpGet("api/observations")]
         public async Task<IActionResult> GetAll()
         {
-            var patients = await _db.Observation
+            var observations = await _db.Observation
                 .Include(x => x.Patient)
                 .AsNoTracking()
                 .Select(o => new ObservationListDto
@@ -39,7 +39,7 @@ namespace TalriTor.API.Controllers
                     EffectiveDateTime = o.EffectiveDateTime
                 })
                 .ToListAsync();
-            return Ok(patients);
+            return Ok(observations);
         }
 
         [HttpGet("api/observations/{id}")]

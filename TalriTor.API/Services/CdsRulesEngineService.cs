@@ -27,7 +27,7 @@ namespace TalriTor.API.Services
                 .FirstOrDefaultAsync(p => p.Id == patientId)
                 ?? throw new KeyNotFoundException($"Patient '{patientId}' was not found.");
 
-            var activeMedications = await _db.MedicationRequest
+            var medications = await _db.MedicationRequest
                 .Where(m => m.PatientId == patientId)
                 .ToListAsync();
 
@@ -53,7 +53,7 @@ namespace TalriTor.API.Services
             // Diabetes counts only for code E11.9 with active clinical status. The statin test is
             // a case-insensitive substring match on the display name, or on the code when the
             // display is null. For example, "Atorvastatin 20 mg" matches.
-            var hasStatin = activeMedications.Any(m =>
+            var hasStatin = medications.Any(m =>
                 m.Status == "active" &&
                 (m.MedicationDisplay ?? m.MedicationCode).Contains("statin", StringComparison.OrdinalIgnoreCase));
 
@@ -81,7 +81,7 @@ namespace TalriTor.API.Services
                     // medication the other, both as case-insensitive substrings.
                     "AllergyDrugConflict" => parameters.ConflictPairs.Any(pair =>
                         allergies.Any(a => Mentions(a.Substance, pair[0])) &&
-                        activeMedications.Any(m => Mentions(m.MedicationDisplay, pair[1]) || Mentions(m.MedicationName, pair[1]) || Mentions(m.MedicationCode, pair[1]))),
+                        medications.Any(m => Mentions(m.MedicationDisplay, pair[1]) || Mentions(m.MedicationName, pair[1]) || Mentions(m.MedicationCode, pair[1]))),
                     // Abnormal lab values: an observation interpreted as high, low, critically high
                     // or low, or abnormal.
                     "ObservationThreshold" => observations.Any(o => AbnormalInterpretations.Contains(o.InterpretationCode ?? "")),

@@ -43,17 +43,17 @@ namespace TalriTor.API.Services
 
             foreach (var line in File.ReadAllLines(envFilePath))
             {
-                var parts = line.Trim();
-                if (parts.Length == 0 || parts.StartsWith('#'))
+                var trimmed = line.Trim();
+                if (trimmed.Length == 0 || trimmed.StartsWith('#'))
                     continue;
 
-                int idx = parts.IndexOf('=');
+                int idx = trimmed.IndexOf('=');
                 // Also skips lines with an empty key, such as "=value".
                 if (idx <= 0)
                     continue;
 
-                var k = parts[..idx].Trim();
-                var v = parts[(idx + 1)..].Trim();
+                var k = trimmed[..idx].Trim();
+                var v = trimmed[(idx + 1)..].Trim();
 
                 // A later line with the same key overrides an earlier one. An expiry that fails to
                 // parse leaves any earlier parsed value in place.
