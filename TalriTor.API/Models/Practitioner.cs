@@ -22,20 +22,20 @@ namespace TalriTor.API.Models
         public string? MedplumId { get; set; }
         public DateTime? MedplumLastSyncedAt { get; set; }
 
-        // FHIR R5 Identifier (from backbone part 1)
+        // FHIR R5 Identifier
         public string? IdentifierSystem { get; set; }
         public string? IdentifierValue { get; set; }
 
-        // FHIR R5 Name fields (from backbone part 1)
+        // FHIR R5 Name fields
         public string? NameUse { get; set; }
         public string? Prefix { get; set; }
         [Required]
-        public string GivenName { get; set; } // Required for FHIR R5 (from backbone part 1)
+        public string GivenName { get; set; } // Required for FHIR R5
         [Required]
-        public string FamilyName { get; set; } // Required for FHIR R5 (from backbone part 1)
+        public string FamilyName { get; set; } // Required for FHIR R5
         public string? Suffix { get; set; }
 
-        // FHIR R5 Telecom fields (from backbone part 1)
+        // FHIR R5 Telecom fields
         [Required]
         public string TelecomSystem { get; set; } // Required for FHIR R5
         [Required]
@@ -43,7 +43,7 @@ namespace TalriTor.API.Models
         [Required]
         public string TelecomValue { get; set; } // Required for FHIR R5
 
-        // FHIR R5 Address fields (from backbone part 1)
+        // FHIR R5 Address fields
         [Required]
         public string AddressUse { get; set; } // Required for FHIR R5
         [Required]
@@ -57,27 +57,27 @@ namespace TalriTor.API.Models
         [Required]
         public string PostalCode { get; set; } // Required for FHIR R5
 
-        // FHIR R5 administrative gender (from backbone part 1)
+        // FHIR R5 administrative gender
         [Required]
         public string Gender { get; set; } // Required for FHIR R5 (male | female | other | unknown)
 
-        // FHIR R5 birthDate (from backbone part 1)
+        // FHIR R5 birthDate
         [Required]
         public DateTime BirthDate { get; set; } // Required for FHIR R5
 
-        // FHIR R5 Photo fields (from backbone part 1)
+        // FHIR R5 Photo fields
         public string? PhotoContentType { get; set; }
         public string? PhotoUrl { get; set; }
         public string? PhotoTitle { get; set; }
 
-        // FHIR R5 qualification (from backbone part 2)
+        // FHIR R5 qualification
         public string? QualificationSystem { get; set; }
         public string? QualificationCode { get; set; }
         public string? QualificationDisplay { get; set; }
         public DateTime? QualificationStart { get; set; }
         public DateTime? QualificationEnd { get; set; }
 
-        // FHIR R5 communication (from backbone part 2)
+        // FHIR R5 communication
         public string? CommunicationCode { get; set; }
         public string? CommunicationDisplay { get; set; }
 
