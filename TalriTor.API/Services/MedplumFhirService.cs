@@ -401,15 +401,15 @@ namespace TalriTor.API.Services
                     var medplumId = res.GetProperty("id").GetString();
                     // Only the first name entry is used, and only its first given name; with no
                     // name the summary shows "Unknown Patient".
-                    var nameList = res.TryGetProperty("name", out var names) && names.GetArrayLength() > 0 
+                    var nameElement = res.TryGetProperty("name", out var names) && names.GetArrayLength() > 0 
                         ? names[0] : default;
                     
                     string fullName = "Unknown Patient";
-                    if (nameList.ValueKind != JsonValueKind.Undefined)
+                    if (nameElement.ValueKind != JsonValueKind.Undefined)
                     {
-                        var given = nameList.TryGetProperty("given", out var g) && g.GetArrayLength() > 0 
+                        var given = nameElement.TryGetProperty("given", out var g) && g.GetArrayLength() > 0 
                             ? g[0].GetString() : "";
-                        var family = nameList.TryGetProperty("family", out var f) ? f.GetString() : "";
+                        var family = nameElement.TryGetProperty("family", out var f) ? f.GetString() : "";
                         // Trim removes the stray space when only one of given or family is
                         // present, e.g. given "Ana" with no family gives "Ana".
                         fullName = $"{given} {family}".Trim();
@@ -472,10 +472,10 @@ namespace TalriTor.API.Services
                 var fullName = "Unknown Patient";
                 if (root.TryGetProperty("name", out var names) && names.GetArrayLength() > 0)
                 {
-                    var senior = names[0];
-                    var given = senior.TryGetProperty("given", out var g) && g.GetArrayLength() > 0
+                    var nameElement = names[0];
+                    var given = nameElement.TryGetProperty("given", out var g) && g.GetArrayLength() > 0
                         ? g[0].GetString() : "";
-                    var family = senior.TryGetProperty("family", out var f) ? f.GetString() : "";
+                    var family = nameElement.TryGetProperty("family", out var f) ? f.GetString() : "";
                     fullName = $"{given} {family}".Trim();
                 }
 

@@ -31,7 +31,7 @@ namespace TalriTor.API.Services
             // key, issuer and audience. A missing JWT_KEY throws here.
             var key = new SymmetricSecurityKey(Encoding.UTF8.GetBytes(_config["JWT_KEY"]!));
             var creds = new SigningCredentials(key, SecurityAlgorithms.HmacSha256);
-            var tokenDescriptor = new JwtSecurityToken(
+            var token = new JwtSecurityToken(
                 issuer: _config["JWT_ISSUER"],
                 audience: _config["JWT_AUDIENCE"],
                 claims: claims,
@@ -39,7 +39,7 @@ namespace TalriTor.API.Services
                 signingCredentials: creds
             );
 
-            return new JwtSecurityTokenHandler().WriteToken(tokenDescriptor);
+            return new JwtSecurityTokenHandler().WriteToken(token);
         }
     }
 }
