@@ -63,9 +63,9 @@ namespace TalriTor.API.Models
         [NotMapped]
         public DateTime DateOfBirth
         {
-            // BirthDate is a non-nullable DateTime, so the cast always succeeds; the getter and
-            // setter simply alias BirthDate and the value is stored only once, under BirthDate.
-            get { return (DateTime)BirthDate; }
+            // The getter and setter simply alias BirthDate; the value is stored only once, under
+            // BirthDate.
+            get { return BirthDate; }
             set { BirthDate = value; }
         }
 
