@@ -33,7 +33,6 @@ public class MedplumResourcesController : ControllerBase
     [HttpGet("{resourceType}")]
     public async Task<IActionResult> Get(string resourceType, [FromQuery] string? patientId = null)
     {
-        var result = await MedplumResourceService.GetResourceAsync(resourceType, patientId, User);
-        return result;
+        return await MedplumResourceService.GetResourceAsync(resourceType, patientId, User);
     }
 }

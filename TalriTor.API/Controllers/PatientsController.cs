@@ -14,8 +14,7 @@ public class PatientsController : ControllerBase
 {
     private async Task<(string? OrgId, string? Role)> UserOrgAndRole()
     {
-        var auth = await ResourceService.GetAuthenticatedRoleAndOrgPublicAsync();
-        return auth;
+        return await ResourceService.GetAuthenticatedRoleAndOrgPublicAsync();
     }
 
     [HttpGet]

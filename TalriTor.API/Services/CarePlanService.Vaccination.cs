@@ -70,8 +70,7 @@ namespace TalriTor.API.Services
                 {
                     try
                     {
-                        var json = await System.IO.File.ReadAllTextAsync(reportPath);
-                        rawInput = json;
+                        rawInput = await System.IO.File.ReadAllTextAsync(reportPath);
                     }
                     catch { }
                 }

@@ -23,7 +23,7 @@ namespace TalriTor.API.Services
         /// </summary>
         public static object ToFhirPatient(this Patient patient)
         {
-            var fhirPatient = new
+            return new
             {
                 resourceType = "Patient",
                 name = new[]
@@ -38,8 +38,6 @@ namespace TalriTor.API.Services
                 birthDate = patient.BirthDate.ToString("yyyy-MM-dd"),
                 active = patient.IsActive
             };
-
-            return fhirPatient;
         }
     }
 }
