@@ -720,7 +720,7 @@ namespace TalriTor.API.Services
                 },
                 identifier = !string.IsNullOrEmpty(practitioner.IdentifierValue) ? new[]
                 {
-                    new { system = "http://hl7.org/fhir/sid/us-npi", value = practitioner.IdentifierValue }
+                    new { system = Organization.NpiSystem, value = practitioner.IdentifierValue }
                 } : null,
                 address = !string.IsNullOrEmpty(practitioner.City) || !string.IsNullOrEmpty(practitioner.State) ? new[]
                 {
@@ -759,7 +759,7 @@ namespace TalriTor.API.Services
                 },
                 identifier = !string.IsNullOrEmpty(practitioner.IdentifierValue) ? new[]
                 {
-                    new { system = "http://hl7.org/fhir/sid/us-npi", value = practitioner.IdentifierValue }
+                    new { system = Organization.NpiSystem, value = practitioner.IdentifierValue }
                 } : null,
                 address = !string.IsNullOrEmpty(practitioner.City) || !string.IsNullOrEmpty(practitioner.State) ? new[]
                 {
@@ -814,7 +814,7 @@ namespace TalriTor.API.Services
                         foreach (var id in identifiers.EnumerateArray())
                         {
                             if (id.TryGetProperty("system", out var sys) && 
-                                    sys.GetString() == "http://hl7.org/fhir/sid/us-npi" &&
+                                    sys.GetString() == Organization.NpiSystem &&
                                 id.TryGetProperty("value", out var val))
                             {
                                 npiNumber = val.GetString();
