@@ -356,8 +356,8 @@ namespace TalriTor.API.Services
                         {
                             // Reads "relation" as FHIR Bundle links use, falling back to "rel"; a
                             // link with neither is skipped.
-                            var relProp = link.TryGetProperty("relation", out var relProperty) ? relProperty : 
-                                         link.TryGetProperty("rel", out var relProp2) ? relProp2 : default;
+                            var relProp = link.TryGetProperty("relation", out var relationValue) ? relationValue : 
+                                         link.TryGetProperty("rel", out var relValue) ? relValue : default;
 
                             if (relProp.ValueKind != JsonValueKind.Undefined &&
                                 relProp.GetString() == "next" &&
